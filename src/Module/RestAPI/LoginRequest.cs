@@ -1,0 +1,25 @@
+namespace VellaLix.Module.RestAPI
+{
+    /// <summary>
+    /// Plain data holder for a login call; all fields are public so a JSON serializer can fill them
+    /// by name.
+    /// </summary>
+    public class LoginRequest
+    {
+        public string account;
+        public string password;
+        public string deviceSn;
+        public string deviceDisplayName;
+        public int deviceType;
+        public string model;
+        
+        public override string ToString()
+        {
+            // This text includes the password as given, so any log line built from it carries the
+            // password.
+            return "LoginRequest [account=" + account + ", password=" + password
+                    + ", deviceSn=" + deviceSn + ", deviceDisplayName=" + deviceDisplayName + ", type=" + deviceType
+                    + ", model=" + model + "]";
+        }
+    }
+}

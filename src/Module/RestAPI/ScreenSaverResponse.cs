@@ -1,0 +1,7 @@
+namespace VellaLix.Module.RestAPI
+{
+    public class ScreenSaverResponse
+    {
+        public string[] images;
+    }
+}

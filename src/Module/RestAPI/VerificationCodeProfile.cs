@@ -1,0 +1,11 @@
+namespace VellaLix.Module.RestAPI
+{
+    /// <summary>
+    /// Request a verification code for a phone number on a device.
+    /// </summary>
+    public class VerificationCodeProfile
+    {
+        public string phone;
+        public string deviceSn;
+    }
+}
