@@ -7,7 +7,6 @@ using WinXYSDK;
 using VellaLix.Service.Types;
 using VellaLix.Module.RestAPI;
 using System.Windows.Ink;
-using VellaLix.Utils.Extensions;
 using Newtonsoft.Json;
 using VellaLix.Utils.http;
 

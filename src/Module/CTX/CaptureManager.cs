@@ -12,10 +12,7 @@ using System.Windows.Interop;
 using System.Windows;
 using System.Windows.Media.Imaging;
 
-using VellaLix.Service.Localize;
 using VellaLix.Service.Types;
-using VellaLix.Service.UITime;
-using VellaLix.Service.UserManage;
 
 namespace VellaLix.Module.CTX
 {

@@ -17,6 +17,7 @@ namespace VellaLix.Module.Log
         LOG_TYPE_APP = 0,
         LOG_TYPE_APP_CRASH = 1,
         LOG_TYPE_AE_DIAGNOSIS = 2,
-        LOG_TYPE_AE_DUMPER = 3
+        LOG_TYPE_AE_DUMPER = 3,
+        LOG_TYPE_AE_ORI_STREAM = 4
     }
 }

@@ -1,6 +1,5 @@
 using log4net;
 using Newtonsoft.Json;
-using VellaLix.Service.DataCenter;
 using VellaLix.Service.Types;
 using VellaLix.Utils.Common;
 using VellaLix.Utils.http;

@@ -1,7 +1,6 @@
 using System;
 using VellaLix.Utils.Common;
 using System.Runtime.Serialization;
-using VellaLix.Cache.Service.Bean;
 
 
 namespace VellaLix.Module.WebSocket

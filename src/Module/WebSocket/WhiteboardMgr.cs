@@ -17,7 +17,6 @@ using System.Net.NetworkInformation;
 using VellaLix.Utils;
 using System.Management;
 using System.Windows.Threading;
-using VellaLix.Cache.Service.Bean;
 
 namespace VellaLix.Module.WebSocket
 {

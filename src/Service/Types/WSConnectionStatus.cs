@@ -1,6 +1,5 @@
 using VellaLix.Module.WebSocket;
 using VellaLix.Service;
-using VellaLix.Service.Pairing.Model;
 using VellaLix.Utils;
 using System;
 

@@ -25,7 +25,11 @@ namespace VellaLix.Service.Types
         MATRIX  = 1,
         PC_CLIENT  = 2,
         APPSDK  = 3,
-        UNKNOWN = 4
+        UNKNOWN = 4,
+        PROJECTOR = 5,
+        TYPE_BRUCE_WINDOWS = BRUCE,
+        Galvelio = BRUCE,
+        WIN_CLIENT_BRUCE = BRUCE
     }
 
 }
