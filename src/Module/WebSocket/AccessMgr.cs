@@ -174,7 +174,7 @@ namespace VellaLix.Module.WebSocket
             // This event fires on a system thread; the handler only posts work to mHandler.
             NetworkChange.NetworkAddressChanged += onNetworkAddressChanged;
 
-            mOpenVH = onWebSocketOpened;
+            mOpenVH = (s, e) => onWebSocketOpened(s, new ConnectedEventArgs { LocalAddress = ((IPEndPoint)((WebSocket4Net.WebSocket)s).LocalEndPoint).Address.MapToIPv4().ToString() });
             mErrorVH = onWebSocketError;
             mCloseVH = onWebSocketClosed;
             mMessageReceivedVH = onWebSocketMessageReceived;
@@ -607,7 +607,7 @@ namespace VellaLix.Module.WebSocket
             EndPoint ep = createProxyEndpoint();
             if (ep != null)
             {
-                HttpConnectProxy httpProxy = new HttpConnectProxy(ep, mProxyRecvBufferSize);
+                HttpConnectProxy httpProxy = new HttpConnectProxy(ep, mProxyRecvBufferSize, null);
                 mWebSocket.Proxy = httpProxy;
             }
 
