@@ -20,6 +20,17 @@ namespace System.Device.Location
         {
             get { return double.IsNaN(Latitude) || double.IsNaN(Longitude); }
         }
+
+        public static bool operator ==(GeoCoordinate left, GeoCoordinate right)
+        {
+            return ReferenceEquals(left, right) || (!ReferenceEquals(left, null) && !ReferenceEquals(right, null)
+                && left.Latitude.Equals(right.Latitude) && left.Longitude.Equals(right.Longitude));
+        }
+
+        public static bool operator !=(GeoCoordinate left, GeoCoordinate right)
+        {
+            return !(left == right);
+        }
     }
 
     public class GeoPosition<T>

@@ -105,14 +105,14 @@ namespace VellaLix.Module.Log
         }
 
         /// <summary>
-        /// uploadFromNconsole is set only after startZipUploadLogs returns. A result callback that
-        /// arrives before that still sees the old flag.
+        /// uploadFromNconsole is set before startZipUploadLogs, so the result callback of this
+        /// upload already sees it.
         /// </summary>
         private void doUpload(String comment, bool fromConsole)
         {
             mCurLogType = LogType.LOG_TYPE_APP;
-            startZipUploadLogs(comment);
             uploadFromNconsole = fromConsole;
+            startZipUploadLogs(comment);
         }
 
         /// <summary>
