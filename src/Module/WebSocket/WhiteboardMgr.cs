@@ -97,7 +97,9 @@ namespace VellaLix.Module.WebSocket
            // because delegates to the same method and target compare equal.
            NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(onNetworkAddressChanged);
 
-           mOpenVH = this.onWebSocketOpened;
+           // The socket raises Opened with EventArgs.Empty; the handler wants the local address.
+           mOpenVH = (sender, args) => this.onWebSocketOpened(sender, new ConnectedEventArgs { LocalAddress =
+               ((IPEndPoint)((WebSocket4Net.WebSocket)sender).LocalEndPoint).Address.MapToIPv4().ToString() });
            mErrorVH = this.onWebSocketError;
            mCloseVH = this.onWebSocketClosed;
            mMessageReceivedVH = this.onWebSocketMessageReceived;
@@ -365,7 +367,7 @@ namespace VellaLix.Module.WebSocket
             System.Net.EndPoint proxyEp = createProxyEndpoint();
             if (proxyEp != null)
             {
-                HttpConnectProxy httpProxy = new HttpConnectProxy(proxyEp, mProxyRecvBufferSize);
+                HttpConnectProxy httpProxy = new HttpConnectProxy(proxyEp, mProxyRecvBufferSize, null);
                 mWebSocket.Proxy = httpProxy;
             }
 
