@@ -22,6 +22,8 @@ namespace VellaLix.Tests
         public RestAPI NewRestAPI(StubServer server, WinDeviceType type = WinDeviceType.APPSDK, IDatabaseMgr db = null)
         {
             db = db ?? (type == WinDeviceType.APPSDK ? new FakeDatabase() : (IDatabaseMgr)new DatabaseMgr(this, server.NewDataFolder()));
+            // Waits for the tables that DatabaseMgr makes on its own thread; its direct calls don't.
+            db.getServerAddress();
             var rest = new RestAPI(this, db, type);
             rest.setServerAddress(server.BaseUrl);
             return rest;
