@@ -174,7 +174,7 @@ namespace VellaLix.Module.WebSocket
             // This event fires on a system thread; the handler only posts work to mHandler.
             NetworkChange.NetworkAddressChanged += onNetworkAddressChanged;
 
-            mOpenVH = (s, e) => onWebSocketOpened(s, new ConnectedEventArgs { LocalAddress = ((IPEndPoint)((WebSocket4Net.WebSocket)s).LocalEndPoint).Address.MapToIPv4().ToString() });
+            mOpenVH = (s, e) => onWebSocketOpened(s, new ConnectedEventArgs(s));
             mErrorVH = onWebSocketError;
             mCloseVH = onWebSocketClosed;
             mMessageReceivedVH = onWebSocketMessageReceived;

@@ -97,9 +97,7 @@ namespace VellaLix.Module.WebSocket
            // because delegates to the same method and target compare equal.
            NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(onNetworkAddressChanged);
 
-           // The socket raises Opened with EventArgs.Empty; the handler wants the local address.
-           mOpenVH = (sender, args) => this.onWebSocketOpened(sender, new ConnectedEventArgs { LocalAddress =
-               ((IPEndPoint)((WebSocket4Net.WebSocket)sender).LocalEndPoint).Address.MapToIPv4().ToString() });
+           mOpenVH = (sender, args) => this.onWebSocketOpened(sender, new ConnectedEventArgs(sender));
            mErrorVH = this.onWebSocketError;
            mCloseVH = this.onWebSocketClosed;
            mMessageReceivedVH = this.onWebSocketMessageReceived;
