@@ -94,22 +94,8 @@ namespace VellaLix.Module.DataCenter
 
         public void clearCameraPreset() { mCameraPresets.Clear(); }
 
-        public void delCameraPreSet(string location, int index)
-        {
-            if (mCameraPresets.ContainsKey(location))
-            {
-                mCameraPresets[location].Remove(index);
-            }
-        }
-
-        public void updateCameraPreset(string location, int index, DBCameraPresetInfo config)
-        {
-            if (!mCameraPresets.ContainsKey(location))
-            {
-                mCameraPresets[location] = new Dictionary<int, DBCameraPresetInfo>();
-            }
-            mCameraPresets[location][index] = config;
-        }
+        public void delCameraPreSet(string location, int index) { removeEntry(mCameraPresets, location, index); }
+        public void updateCameraPreset(string location, int index, DBCameraPresetInfo config) { putEntry(mCameraPresets, location, index, config); }
 
         public Dictionary<string, Dictionary<int, DBCameraPresetInfo>> getCameraPresetDict() { return mCameraPresets; }
         public void clearAllCameraSetting() { mCameraSettings.Clear(); }
@@ -118,22 +104,8 @@ namespace VellaLix.Module.DataCenter
         public List<DBCameraParamSettingInfo> getAllCameraSetting() { return mCameraSettings.Values.ToList(); }
         public void clearCameraAutoSwitchConfig() { mCameraAutoSwitches.Clear(); }
 
-        public void delCameraAutoSwitch(string location, int micChannel)
-        {
-            if (mCameraAutoSwitches.ContainsKey(location))
-            {
-                mCameraAutoSwitches[location].Remove(micChannel);
-            }
-        }
-
-        public void updateCameraAutoSwitch(string location, int micChannel, DBCameraAutoSwitchInfo info)
-        {
-            if (!mCameraAutoSwitches.ContainsKey(location))
-            {
-                mCameraAutoSwitches[location] = new Dictionary<int, DBCameraAutoSwitchInfo>();
-            }
-            mCameraAutoSwitches[location][micChannel] = info;
-        }
+        public void delCameraAutoSwitch(string location, int micChannel) { removeEntry(mCameraAutoSwitches, location, micChannel); }
+        public void updateCameraAutoSwitch(string location, int micChannel, DBCameraAutoSwitchInfo info) { putEntry(mCameraAutoSwitches, location, micChannel, info); }
 
         public Dictionary<string, Dictionary<int, DBCameraAutoSwitchInfo>> getCameraAutoSwitchDict() { return mCameraAutoSwitches; }
         public void updateNotificationFloor(long floor) { mNotificationFloor = floor; }
@@ -173,5 +145,25 @@ namespace VellaLix.Module.DataCenter
         public void deleteScheduleInfo(string id) { mSchedules.Remove(id); }
         public void updateCustomerConfig(DBCustomerInfo info) { mCustomerConfig = JsonUtil.toJson(info); }
         public string getCustomerConfig() { return mCustomerConfig; }
+
+        /// <summary>
+        /// Camera presets and auto-switch entries are kept per location, then per number.
+        /// </summary>
+        private static void putEntry<T>(Dictionary<string, Dictionary<int, T>> byLocation, string location, int number, T value)
+        {
+            if (!byLocation.ContainsKey(location))
+            {
+                byLocation[location] = new Dictionary<int, T>();
+            }
+            byLocation[location][number] = value;
+        }
+
+        private static void removeEntry<T>(Dictionary<string, Dictionary<int, T>> byLocation, string location, int number)
+        {
+            if (byLocation.ContainsKey(location))
+            {
+                byLocation[location].Remove(number);
+            }
+        }
     }
 }

@@ -69,9 +69,7 @@ namespace VellaLix.Utils.Common
             byte[] tail = Encoding.ASCII.GetBytes("--" + boundary + "--\r\n");
             body.Write(tail, 0, tail.Length);
 
-            Uri uri;
-            Uri.TryCreate(url, UriKind.Absolute, out uri);
-            HttpRequest req = new HttpPost(uri);
+            HttpRequest req = new HttpPost(ResourceHelper.CreateUri(url));
             req.Headers[HttpRequest.HEADER_CONTENT_TYPE] = "multipart/form-data; boundary=" + boundary;
             if (!string.IsNullOrEmpty(key))
             {
