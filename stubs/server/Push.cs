@@ -126,15 +126,7 @@ public static class PushServer
             var open = OpenOf(c);
             foreach (var (_, ws, send) in open)
             {
-                await send.WaitAsync();
-                try
-                {
-                    await ws.SendAsync(frame, WebSocketMessageType.Binary, true, CancellationToken.None);
-                }
-                finally
-                {
-                    send.Release();
-                }
+                await Store.Gated(send, () => ws.SendAsync(frame, WebSocketMessageType.Binary, true, CancellationToken.None));
             }
             await c.Response.WriteAsJsonAsync(new { sent = open.Count });
         });
@@ -157,15 +149,7 @@ public static class PushServer
             var open = OpenOf(c);
             foreach (var (_, ws, send) in open)
             {
-                await send.WaitAsync();
-                try
-                {
-                    await ws.CloseOutputAsync((WebSocketCloseStatus)int.Parse(c.Request.Query["code"].ToString()), "closed by test", CancellationToken.None);
-                }
-                finally
-                {
-                    send.Release();
-                }
+                await Store.Gated(send, () => ws.CloseOutputAsync((WebSocketCloseStatus)int.Parse(c.Request.Query["code"].ToString()), "closed by test", CancellationToken.None));
             }
             await c.Response.WriteAsJsonAsync(new { closed = open.Count });
         });

@@ -62,6 +62,20 @@ public class Store
 
     public static string Token(int bytes) => Convert.ToHexString(RandomNumberGenerator.GetBytes(bytes)).ToLowerInvariant();
 
+    /// <summary>Runs one send on a WebSocket at a time: the gate is that socket's own.</summary>
+    public static async Task Gated(SemaphoreSlim gate, Func<Task> send)
+    {
+        await gate.WaitAsync();
+        try
+        {
+            await send();
+        }
+        finally
+        {
+            gate.Release();
+        }
+    }
+
     public static string Digits(int n) => string.Concat(Enumerable.Range(0, n).Select(_ => RandomNumberGenerator.GetInt32(10)));
 
     public long Now() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ClockOffsetMs;

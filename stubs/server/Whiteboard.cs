@@ -164,18 +164,13 @@ public static class WhiteboardServer
 
     static async Task Send(Client to, string text)
     {
-        await to.Gate.WaitAsync();
         try
         {
-            await to.Ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+            await Store.Gated(to.Gate, () => to.Ws.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None));
         }
         catch (Exception)
         {
             // The receiver went away; its own loop removes it.
-        }
-        finally
-        {
-            to.Gate.Release();
         }
     }
 }
