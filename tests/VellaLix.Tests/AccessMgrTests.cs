@@ -182,11 +182,21 @@ namespace VellaLix.Tests
         [Fact]
         public void UnknownKeyClosedWith4003IsNotRetried()
         {
-            mAccess.connect(new Uri(mRest.getPushServerUri().ToString().Replace(mKey, "expired")));
-            Assert.True(mRec.NextStatus().IsConnected);
-            Assert.Equal(WSError.E_INVALIDATE_SECURITY_KEY, mRec.NextStatus().ErrorCode);
-            // A retry would come after 5 s at the earliest and open again.
-            Assert.Throws<TimeoutException>(() => { while (!mRec.NextStatus(7000).IsConnected) { } });
+            // A BRUCE client registers nothing on open: an APPSDK register frame sent while the
+            // server closes fails and reports a second, E_UNKOWN drop first.
+            var bruce = new AccessMgr(mRest, new LogUploader(mRest, mRec, Path.GetTempPath(), WinDeviceType.BRUCE), new FakeDatabase(), mRec, WinDeviceType.BRUCE);
+            try
+            {
+                bruce.connect(new Uri(mRest.getPushServerUri().ToString().Replace(mKey, "expired")));
+                Assert.True(mRec.NextStatus().IsConnected);
+                Assert.Equal(WSError.E_INVALIDATE_SECURITY_KEY, mRec.NextStatus().ErrorCode);
+                // A retry would come after 5 s at the earliest and open again.
+                Assert.Throws<TimeoutException>(() => { while (!mRec.NextStatus(7000).IsConnected) { } });
+            }
+            finally
+            {
+                bruce.shutdown();
+            }
         }
 
         [Fact]
