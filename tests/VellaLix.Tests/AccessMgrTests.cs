@@ -90,10 +90,12 @@ namespace VellaLix.Tests
             string account = StubServer.Unique("push");
             server.CreateAccount(account, "pw");
             mRest = mRec.NewRestAPI(server);
-            var logMgr = new LogUploader(mRest, mRec, Path.GetTempPath(), WinDeviceType.APPSDK);
-            mAccess = new AccessMgr(mRest, logMgr, new FakeDatabase(), mRec, WinDeviceType.APPSDK);
+            mAccess = newAccessMgr(WinDeviceType.APPSDK);
             mKey = mRec.SignIn(mRest, account, "pw").securityKey;
         }
+
+        private AccessMgr newAccessMgr(WinDeviceType type) =>
+            new AccessMgr(mRest, new LogUploader(mRest, mRec, Path.GetTempPath(), type), new FakeDatabase(), mRec, type);
 
         public void Dispose() => mAccess.shutdown();
 
@@ -184,7 +186,7 @@ namespace VellaLix.Tests
         {
             // A BRUCE client registers nothing on open: an APPSDK register frame sent while the
             // server closes fails and reports a second, E_UNKOWN drop first.
-            var bruce = new AccessMgr(mRest, new LogUploader(mRest, mRec, Path.GetTempPath(), WinDeviceType.BRUCE), new FakeDatabase(), mRec, WinDeviceType.BRUCE);
+            AccessMgr bruce = newAccessMgr(WinDeviceType.BRUCE);
             try
             {
                 bruce.connect(new Uri(mRest.getPushServerUri().ToString().Replace(mKey, "expired")));
