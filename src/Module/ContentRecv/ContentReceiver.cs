@@ -87,9 +87,21 @@ namespace VellaLix.Module.ContentRecv
                         {
                             frame = new byte[content.width * content.height * 4];
                         }
-                        foreach (ContentMetadata.SliceInfo slice in content.slices)
+                        if (content.seq != lastSeq + 1)
                         {
-                            pasteSlice(frame, content, slice.cellId, fetch(url, resourceId, slice.fileName));
+                            // A skipped frame or the first one read: its slice list misses tiles
+                            // that changed earlier, so every tile of the grid is fetched.
+                            for (int cellId = 0; cellId < GRID_SIZE * GRID_SIZE; cellId++)
+                            {
+                                pasteSlice(frame, content, cellId, fetch(url, resourceId, string.Format("{0}.jpg", cellId)));
+                            }
+                        }
+                        else
+                        {
+                            foreach (ContentMetadata.SliceInfo slice in content.slices)
+                            {
+                                pasteSlice(frame, content, slice.cellId, fetch(url, resourceId, slice.fileName));
+                            }
                         }
                         BitmapSource bs = BitmapSource.Create(content.width, content.height, 96, 96, PixelFormats.Bgra32, null, frame, content.width * 4);
                         bs.Freeze();
