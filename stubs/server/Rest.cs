@@ -84,11 +84,11 @@ public static class Rest
                     s.Devices.Add(d);
                     s.ContactsVersion++;
                 }
-                var exp = d.Since.AddDays(365);
+                // A stand-in grants no service period: it ends the day of the first sign-in.
                 return J(new JsonObject
                 {
                     ["securityKey"] = s.NewSession(long.Parse(d.Number), d.Id), ["sn"] = sn, ["number"] = d.Number, ["id"] = d.Id,
-                    ["name"] = d.Name, ["expTime"] = exp.ToString("yyyy-MM-dd"), ["effectiveDays"] = (int)(exp - DateTime.UtcNow).TotalDays, ["probation"] = false,
+                    ["name"] = d.Name, ["expTime"] = d.Since.ToString("yyyy-MM-dd"), ["effectiveDays"] = 0, ["probation"] = false,
                 });
             }
             var a = s.FindAccount(S(b, "account"));
