@@ -78,7 +78,7 @@ namespace VellaLix.Tests
             File.WriteAllText(log("app.log"), "one");
             File.WriteAllText(log("app.log.1"), "two");
             mLog.updateLogServer(mRest.getLogServer());
-            string text = StubServer.Unique("note");
+            string text = StubServer.Unique("note") + " echo & noise #2";
             mLog.uploadLog(text, false);
 
             Assert.Equal(new object[] { LogType.LOG_TYPE_APP, true, 200 }, result());
@@ -111,7 +111,7 @@ namespace VellaLix.Tests
             File.WriteAllBytes(Path.Combine(ae, "mic.pcm"), pcm);
             File.WriteAllText(Path.Combine(ae, "info.txt"), "48k");
             mLog.updateLogServer(mRest.getLogServer());
-            string text = StubServer.Unique("ae");
+            string text = StubServer.Unique("ae") + " echo & noise #2";
             mLog.uploadAudioEnhancement(ae, text);
 
             Assert.Equal(new object[] { LogType.LOG_TYPE_AE_ORI_STREAM, true, 200 }, result());

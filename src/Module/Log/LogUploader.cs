@@ -312,8 +312,7 @@ namespace VellaLix.Module.Log
                 commentType = STR_CLIENT_TYPE + "_crash_" + VersionUtil.getSoftwareVersion()+"_" + comments;
             }
 
-            // comments is appended to the query without escaping.
-            stringUrl += "&comments=" + commentType;
+            stringUrl += "&comments=" + Uri.EscapeDataString(commentType);
 
             if (withLog == true)
             {
@@ -624,7 +623,7 @@ namespace VellaLix.Module.Log
         {
             String stringUrl = mRestAPI.getLogUploadServerUri().ToString();
             string commentType = STR_CLIENT_TYPE + "_feedback_" + VersionUtil.getSoftwareVersion() + "_" + comments;
-            stringUrl += "&comments=" + commentType;
+            stringUrl += "&comments=" + Uri.EscapeDataString(commentType);
 
             log.Info("<--audio diagnosis upload--> urlWithData:" + stringUrl);
             HttpPost httpGet0 = new HttpPost(ResourceHelper.CreateUri(stringUrl));
