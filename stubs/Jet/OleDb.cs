@@ -3,10 +3,10 @@
 // NotImplementedException). It keeps Jet's behaviour where the library relies on it: the Data Source
 // of a Jet connection string names the file, which Open requires to exist; "delete * from" deletes;
 // @names are placeholders bound by position in textual order, surplus parameters are ignored and a
-// null value is refused; True/False are literals; [bracketed] names, case-insensitive text (from the
-// tables' COLLATE NOCASE) and ExecuteScalar's first column of the first row come from SQLite itself;
-// values and DataTable columns take their types from the declared column types (INT as Int32,
-// BOOLEAN as bool, text as string). Each command runs on its own short SQLite connection.
+// null or Int64 value (Jet has no 64-bit integer) is refused; True/False are literals; [bracketed]
+// names, case-insensitive text (from the tables' COLLATE NOCASE) and ExecuteScalar's first column of
+// the first row come from SQLite itself; values and DataTable columns take their types from the
+// declared column types (INT as Int32, BOOLEAN as bool, text as string). Each command runs on its own short SQLite connection.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -207,6 +207,10 @@ namespace System.Data.OleDb
                     if (i >= Parameters.mValues.Count || Parameters.mValues[i] == null)
                     {
                         throw new InvalidOperationException("No value given for one or more required parameters.");
+                    }
+                    if (Parameters.mValues[i] is long)
+                    {
+                        throw new InvalidOperationException("Jet 4.0 has no type for an Int64 parameter.");
                     }
                     cmd.Parameters.Add(new SqliteParameter { Value = Parameters.mValues[i] });
                 }

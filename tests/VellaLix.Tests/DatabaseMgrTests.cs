@@ -49,6 +49,12 @@ namespace VellaLix.Tests
         }
 
         [Fact]
+        public void NewFileIsAtVersionOne()
+        {
+            Assert.Equal(1, mDb.getDBVersion());
+        }
+
+        [Fact]
         public void KeepsServerAddress()
         {
             Assert.Equal("", mDb.getServerAddress());

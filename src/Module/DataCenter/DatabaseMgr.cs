@@ -205,8 +205,9 @@ namespace VellaLix.Module.DataCenter
                     cat.Tables.Append(table);
                     conn.Close();
 
-                    // Seeds the version table. This is queued on the handler, so it runs after
-                    // init returns.
+                    // Seeds the version table with a row (version 0 inserts) and sets it to 1. Both
+                    // are queued on the handler, so they run after init returns.
+                    updateDBVersion(0);
                     updateDBVersion(1);
                 }
             }
@@ -1035,14 +1036,14 @@ namespace VellaLix.Module.DataCenter
 
         /// <summary>
         /// Upserts each contact on one open connection. An exception stops the remaining contacts,
-        /// and the connection is left to the catch.
+        /// and the connection is closed in any case.
         /// </summary>
         public void updateEntConInfo(List<DATA.DBEnterpriseContactInfo> contactList)
         {
+            OleDbConnection conn = new OleDbConnection(connectionString);
             try
             {
                 string tablename = contactsDataTableName;
-                OleDbConnection conn = new OleDbConnection(connectionString);
                 conn.Open();
 
                 foreach (DATA.DBEnterpriseContactInfo contactInfo in contactList)
@@ -1087,12 +1088,14 @@ namespace VellaLix.Module.DataCenter
                         log.Error("add/update enterprise contact (" + contactInfo.id + ") failure");
                     }
                 }
-
-                conn.Close();
             }
             catch (Exception ex)
             {
                 log.Error("update enterprise contact exception: " + ex);
+            }
+            finally
+            {
+                conn.Close();
             }
         }
 
@@ -2842,7 +2845,7 @@ namespace VellaLix.Module.DataCenter
                 cmd.Parameters.AddWithValue("@storePassword", userInfo.storePassword);
                 cmd.Parameters.AddWithValue("@password", userInfo.password);
                 cmd.Parameters.AddWithValue("@autoLogin", userInfo.autoLogin);
-                cmd.Parameters.AddWithValue("@date", userInfo.date);
+                cmd.Parameters.AddWithValue("@date", userInfo.date.ToString());
 
                 conn.Open();
 
