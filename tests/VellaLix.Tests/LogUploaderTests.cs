@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json.Linq;
 using VellaLix.Module.Log;
 using VellaLix.Module.RestAPI;
@@ -26,7 +27,15 @@ namespace VellaLix.Tests
         {
             public readonly BlockingCollection<object[]> Results = new BlockingCollection<object[]>();
             public readonly ConcurrentQueue<int> Progress = new ConcurrentQueue<int>();
-            public void onLogUploadResult(LogType type, bool result, int errorCode) => Results.Add(new object[] { type, result, errorCode });
+            /// <summary>Reset, it holds the log thread in the next result report.</summary>
+            public readonly ManualResetEventSlim Gate = new ManualResetEventSlim(true);
+
+            public void onLogUploadResult(LogType type, bool result, int errorCode)
+            {
+                Gate.Wait();
+                Results.Add(new object[] { type, result, errorCode });
+            }
+
             public void onLogUploadProgress(LogType type, int progress) => Progress.Enqueue(progress);
         }
 
@@ -92,13 +101,17 @@ namespace VellaLix.Tests
         {
             string name = StubServer.Unique("crash");
             File.WriteAllText(log(name + ".dmp"), "dump");
+            Directory.CreateDirectory(log("engine"));
+            File.WriteAllText(log("engine/" + name + "b.dmp"), "dump");
             mLog.updateLogServer(mRest.getLogServer());
 
             Assert.Equal(new object[] { LogType.LOG_TYPE_APP_CRASH, true, 200 }, result());
             JObject up = upload(u => u["entries"].Any(e => (string)e == name + ".dmp"));
             Assert.Equal(comments("crash", "Crashed auto upload"), (string)up["comments"]);
+            Assert.Contains("engine/" + name + "b.dmp", entries(up));
             Assert.True(File.Exists(log(name + "_upload.dmp")));
             Assert.False(File.Exists(log(name + ".dmp")));
+            Assert.True(File.Exists(log("engine/" + name + "b_upload.dmp")));
         }
 
         [Fact]
@@ -126,6 +139,24 @@ namespace VellaLix.Tests
                 Thread.Sleep(100);
             }
             Assert.False(Directory.Exists(ae));
+        }
+
+        [Fact]
+        public void ZipLeftFromAnEarlierRunIsSentOnTheLogThread()
+        {
+            string name = StubServer.Unique("left") + ".log";
+            File.WriteAllText(log(name), "old");
+            Directory.CreateDirectory(Path.Combine(mDir, "full_log"));
+            new FastZip().CreateZip(Path.Combine(mDir, "full_log", "galvelio_desk.zip"), Path.Combine(mDir, "log"), false, null);
+            mRec.Gate.Reset();
+            // The log thread is held in this failure report while the server arrives.
+            mLog.uploadAudioEnhancement(Path.Combine(mDir, "missing"), "x");
+            mLog.updateLogServer(mRest.getLogServer());
+            Thread.Sleep(1000);
+            Assert.DoesNotContain(mServer.Uploads(), u => u["entries"].Any(e => (string)e == name));
+
+            mRec.Gate.Set();
+            Assert.Equal(new[] { name }, entries(upload(u => u["entries"].Any(e => (string)e == name))));
         }
 
         [Fact]

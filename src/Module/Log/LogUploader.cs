@@ -116,8 +116,8 @@ namespace VellaLix.Module.Log
         }
 
         /// <summary>
-        /// An empty or null server only marks the server invalid. A valid one first retries a zip
-        /// left from an earlier attempt, then queues the crash dump upload.
+        /// An empty or null server only marks the server invalid. A valid one queues a retry of a
+        /// zip left from an earlier attempt, then the crash dump upload.
         /// </summary>
         public void updateLogServer(String logServer)
         {
@@ -132,12 +132,13 @@ namespace VellaLix.Module.Log
             IsLogServerValid = true;
 
             //good,valid log server
-            if (File.Exists(STR_LOG_UPLOAD_ZIP_PATH))
-            {
-                // This runs on the caller's thread and does not go through mHandler, so it can
-                // overlap work already queued on LogMgrThread.
-                startZipUploadLogs(mComments);
-            }
+            mHandler.postAction(() =>
+                {
+                    if (File.Exists(STR_LOG_UPLOAD_ZIP_PATH))
+                    {
+                        startZipUploadLogs(mComments);
+                    }
+                });
 
             uploadLastCrashLog();
         }
@@ -320,43 +321,46 @@ namespace VellaLix.Module.Log
                 {
                     try
                     {
-                        FileStream theFileStream = new FileStream(STR_LOG_UPLOAD_ZIP_PATH,
-            FileMode.Open, FileAccess.Read);
-                        // 314572800 bytes is 300 MiB. A zip above that size is dropped together
-                        // with the staging folder and all unsent dumps, and no result callback
-                        // fires.
-                        if(theFileStream.Length > 314572800)
+                        using (FileStream theFileStream = new FileStream(STR_LOG_UPLOAD_ZIP_PATH,
+            FileMode.Open, FileAccess.Read))
                         {
-                            theFileStream.Close();
-                            //将要对文件进行操作
-                            if (Directory.Exists(STR_LOG_UPLOAD_FOLDER))
+                            // 314572800 bytes is 300 MiB. A zip above that size is dropped together
+                            // with the staging folder and all unsent dumps, and reported as failure
+                            // code -1.
+                            if(theFileStream.Length > 314572800)
                             {
-                                Directory.Delete(STR_LOG_UPLOAD_FOLDER, true);
-                            }
-                            List<String> unLoadDumpFiles = getUnloadCrashfiles();
-                            if(unLoadDumpFiles != null)
-                            {
-                                foreach(string p in unLoadDumpFiles)
+                                theFileStream.Close();
+                                //将要对文件进行操作
+                                if (Directory.Exists(STR_LOG_UPLOAD_FOLDER))
                                 {
-                                    try
+                                    Directory.Delete(STR_LOG_UPLOAD_FOLDER, true);
+                                }
+                                List<String> unLoadDumpFiles = getUnloadCrashfiles();
+                                if(unLoadDumpFiles != null)
+                                {
+                                    foreach(string p in unLoadDumpFiles)
                                     {
-                                        File.Delete(p);
-                                    }
-                                    catch(Exception ex)
-                                    {
-                                        log.Warn("delete " + p + " failed: !!"+ex);
+                                        try
+                                        {
+                                            File.Delete(p);
+                                        }
+                                        catch(Exception ex)
+                                        {
+                                            log.Warn("delete " + p + " failed: !!"+ex);
+                                        }
                                     }
                                 }
+                                log.Warn("upload log failed: beyond max log size 300M.");
+                                mCallbacks.onLogUploadResult(mCurLogType, false, -1);
+                                return;
                             }
-                            log.Warn("upload log failed: beyond max log size 300M.");
-                            return;
-                        }
 
-                        // The whole zip is read into memory, so up to 300 MiB is held at once. An
-                        // exception here leaves dataBuffer null, and the post still goes ahead.
-                        dataBuffer = new Byte[theFileStream.Length];
-                        theFileStream.Read(dataBuffer, 0, dataBuffer.Length);
-                        theFileStream.Close();
+                            // The whole zip is read into memory, so up to 300 MiB is held at once.
+                            // An exception here leaves dataBuffer null, and the post still goes
+                            // ahead.
+                            dataBuffer = new Byte[theFileStream.Length];
+                            theFileStream.Read(dataBuffer, 0, dataBuffer.Length);
+                        }
                     }
                     catch (Exception e)
                     {
@@ -378,9 +382,9 @@ namespace VellaLix.Module.Log
                 log.Info("<--log upload--> urlWithData:" + stringUrl);
                 HttpPost httpGet0 = new HttpPost(ResourceHelper.CreateUri(stringUrl));
                 httpGet0.setData(dataBuffer);
-                // Posts asynchronously with a timeout of 120, and handleLogUploadResult receives
-                // the response.
-                HttpConnector.postExecute(httpGet0, handleLogUploadResult, 120);
+                // Sends on this thread with a timeout of 120 s, so the response is handled before
+                // the next queued log task starts.
+                handleLogUploadResult(HttpConnector.sendExecute(httpGet0, 120, null));
             }
         }
 
@@ -469,16 +473,18 @@ namespace VellaLix.Module.Log
                 {
                     Directory.CreateDirectory(target);
                 }
-                string[] files = Directory.GetFiles(source);
+                // Files in subfolders keep their path below source, as crash dumps may lie there.
+                string[] files = Directory.GetFiles(source, "*", SearchOption.AllDirectories);
                 if (files.Length > 0)
                 {
                     string fname;
                     foreach (string p in files)
                     {
-                        fname = p.Substring(p.LastIndexOf("\\") + 1);
+                        fname = target + "\\" + p.Substring(source.Length);
                         try
                         {
-                            File.Copy(p, target + "\\" + fname, true);
+                            Directory.CreateDirectory(Path.GetDirectoryName(fname));
+                            File.Copy(p, fname, true);
                         }
                         catch(Exception ex)
                         {
@@ -557,32 +563,33 @@ namespace VellaLix.Module.Log
                 try
                 {
                     bool uploadSuccess = true;
-                    FileStream theFileStream = new FileStream(file,
-                                                              FileMode.Open, FileAccess.Read);
-                    mAEDataToSendTotalLen = theFileStream.Length;
-                    mAEDataSendLen = 0;
-                    //每一批上传最大长度达不到，自动停止上传
-                    long bufferMaxLen = 1024 * 1024 * 40;
-                    long index = 0;
-                    //每次上传40M的大小，不断循环，直到把音频文件传完
-                    do
+                    using (FileStream theFileStream = new FileStream(file,
+                                                              FileMode.Open, FileAccess.Read))
                     {
-                        long curLen = theFileStream.Length - index > bufferMaxLen ? bufferMaxLen : theFileStream.Length - index;
-                        byte[] dataBuffer = new Byte[curLen];
-                        // The return value of Read is not checked, so each chunk assumes the
-                        // stream filled the whole buffer.
-                        theFileStream.Read(dataBuffer, 0, dataBuffer.Length);
-                        
-                        HttpResponse resp = startSendCommands(comments, dataBuffer);
-                        if (resp == null || !resp.isSuccess())
+                        mAEDataToSendTotalLen = theFileStream.Length;
+                        mAEDataSendLen = 0;
+                        //每一批上传最大长度达不到，自动停止上传
+                        long bufferMaxLen = 1024 * 1024 * 40;
+                        long index = 0;
+                        //每次上传40M的大小，不断循环，直到把音频文件传完
+                        do
                         {
-                            mCallbacks.onLogUploadResult(mCurLogType, false, -1);
-                            uploadSuccess = false;
-                            break;
-                        }
-                        index += curLen;
-                    } while (index < mAEDataToSendTotalLen);
-                    theFileStream.Close();
+                            long curLen = theFileStream.Length - index > bufferMaxLen ? bufferMaxLen : theFileStream.Length - index;
+                            byte[] dataBuffer = new Byte[curLen];
+                            // The return value of Read is not checked, so each chunk assumes the
+                            // stream filled the whole buffer.
+                            theFileStream.Read(dataBuffer, 0, dataBuffer.Length);
+
+                            HttpResponse resp = startSendCommands(comments, dataBuffer);
+                            if (resp == null || !resp.isSuccess())
+                            {
+                                mCallbacks.onLogUploadResult(mCurLogType, false, -1);
+                                uploadSuccess = false;
+                                break;
+                            }
+                            index += curLen;
+                        } while (index < mAEDataToSendTotalLen);
+                    }
                     
                     if(uploadSuccess)
                     {
@@ -594,6 +601,12 @@ namespace VellaLix.Module.Log
                 catch (Exception e)
                 {
                     log.Info("upload audio diagnosis exception:" + e);
+                    // Success is reported once every byte is sent, so only a shorter upload is
+                    // reported as failed here.
+                    if (mAEDataSendLen < mAEDataToSendTotalLen)
+                    {
+                        mCallbacks.onLogUploadResult(mCurLogType, false, -1);
+                    }
                 }
             }
             else
