@@ -56,9 +56,16 @@ namespace System.Management
         }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         internal Dictionary<string, object> mValues = new Dictionary<string, object>();
+
+        /// <summary>
+        /// Holds no native resource here.
+        /// </summary>
+        public void Dispose()
+        {
+        }
 
         public PropertyDataCollection Properties
         {
@@ -90,7 +97,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private ObjectQuery mQuery;
 
@@ -103,9 +110,13 @@ namespace System.Management
         {
             return new ManagementObjectCollection(Wmi.select(mQuery.QueryString));
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private List<ManagementBaseObject> mObjects;
 
@@ -127,6 +138,10 @@ namespace System.Management
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
+        }
+
+        public void Dispose()
+        {
         }
 
         public class ManagementObjectEnumerator : IEnumerator, IDisposable

@@ -25,11 +25,11 @@ namespace VellaLix.Tests
         public void LoginFetchesWhatItQueuedAndLogoutSignsOut()
         {
             string user = StubServer.Unique("ann");
-            long id = (long)mServer.CreateAccount(user, "pw")["id"];
+            long id = (long)mServer.CreateAccount(user, "s3cret")["id"];
             var rec = new RestRecorder();
             RestAPI rest = rec.NewRestAPI(mServer, WinDeviceType.PC_CLIENT);
 
-            rest.Login(user, "pw");
+            rest.Login(user, "s3cret");
             object[] profile = rec.Wait("onRestUserProfileChanged");
             object[] login = rec.Wait("onRestLoginResult");
             var config = (ServerConfigResponse)rec.Wait("onRestServerConfigChanged")[0];
@@ -39,6 +39,7 @@ namespace VellaLix.Tests
 
             var resp = (LoginResponse)login[0];
             Assert.Equal(RestAPIResults.NoError, login[1]);
+            Assert.DoesNotContain("s3cret", rest.loginRequest.ToString());
             Assert.Equal(id, ((UserProfile)profile[0]).id);
             Assert.Equal("ws://127.0.0.1:" + mServer.Port, config.accessServer);
             Assert.Equal(mServer.BaseUrl, config.logServer);

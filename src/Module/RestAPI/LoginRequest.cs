@@ -15,9 +15,8 @@ namespace VellaLix.Module.RestAPI
         
         public override string ToString()
         {
-            // This text includes the password as given, so any log line built from it carries the
-            // password.
-            return "LoginRequest [account=" + account + ", password=" + password
+            // The password is masked, so a log line built from this text does not carry it.
+            return "LoginRequest [account=" + account + ", password=******"
                     + ", deviceSn=" + deviceSn + ", deviceDisplayName=" + deviceDisplayName + ", type=" + deviceType
                     + ", model=" + model + "]";
         }

@@ -25,13 +25,19 @@ namespace VellaLix.Module.RestAPI
             try
             {
                 SelectQuery query = new SelectQuery("select Name,MaxClockSpeed,NumberOfCores,NumberOfLogicalProcessors from Win32_Processor  ");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-                foreach (ManagementObject mo in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    CPU_Name = mo.Properties["Name"].Value.ToString();
-                    CPU_MaxClockSpeed = Int32.Parse(mo.Properties["MaxClockSpeed"].Value.ToString());
-                    CPU_NumberOfCores = Int32.Parse(mo.Properties["NumberOfCores"].Value.ToString());
-                    CPU_NumberOfLogicalProcessors = Int32.Parse(mo.Properties["NumberOfLogicalProcessors"].Value.ToString());
+                    foreach (ManagementObject mo in results)
+                    {
+                        using (mo)
+                        {
+                            CPU_Name = mo.Properties["Name"].Value.ToString();
+                            CPU_MaxClockSpeed = Int32.Parse(mo.Properties["MaxClockSpeed"].Value.ToString());
+                            CPU_NumberOfCores = Int32.Parse(mo.Properties["NumberOfCores"].Value.ToString());
+                            CPU_NumberOfLogicalProcessors = Int32.Parse(mo.Properties["NumberOfLogicalProcessors"].Value.ToString());
+                        }
+                    }
                 }
             }
             catch (Exception ex)

@@ -128,9 +128,8 @@ namespace VellaLix.Module.RestAPI
                     {
                         try
                         {
-                            // A parse failure leaves contentObject null. The device and friend
-                            // branches below then throw, and the outer catch ends the whole batch,
-                            // skipping the floor update and the refreshes.
+                            // A parse failure leaves contentObject null, and the device and friend
+                            // branches below then skip the event.
                             contentObject = (NotificationContent)JsonUtil.toObject(ni.content, typeof(NotificationContent));
                         }
                         catch (Exception ex)
@@ -147,7 +146,7 @@ namespace VellaLix.Module.RestAPI
                     {
                         lastestNotifyStamp = ni.timestamp;
                     }
-                    if (("DEVICE_REMOVED").Equals(ni.type))
+                    if (("DEVICE_REMOVED").Equals(ni.type) && contentObject != null)
                     {
                         handleUserDeviceChanged(DeviceUpdateOp.DEVICE_REMOVED, contentObject.galvelioId, "", "");
                     }
@@ -156,15 +155,15 @@ namespace VellaLix.Module.RestAPI
                         //go to real get user device list, becase add device contain some device info that UMC not provide
                         changedFlag |= 1;
                     }
-                    else if (("GALVELIO_CHANGED").Equals(ni.type))
+                    else if (("GALVELIO_CHANGED").Equals(ni.type) && contentObject != null)
                     {
                         handleUserDeviceChanged(DeviceUpdateOp.DEVICE_MODIFY_NAME, contentObject.galvelioId, "", contentObject.galvelioName);
                     }
-                    else if (("GALVELIO_AVATAR_CHANGED").Equals(ni.type))
+                    else if (("GALVELIO_AVATAR_CHANGED").Equals(ni.type) && contentObject != null)
                     {
                         handleUserDeviceChanged(DeviceUpdateOp.DEVICE_MODIFY_AVTAR, contentObject.galvelioId, contentObject.avatar, "");
                     }
-                    else if (("FRIEND_UPDATED").Equals(ni.type))
+                    else if (("FRIEND_UPDATED").Equals(ni.type) && contentObject != null)
                     {
                         handleFriendUpdated(contentObject);
                     }

@@ -61,12 +61,17 @@ namespace VellaLix.Module.RestAPI
                 log.Info("SysInfo: Manufactuer = " + VellaLix.Utils.Common.SysInfoUtil.getManufacturer());
                 log.Info("SysInfo: Model       = " + VellaLix.Utils.Common.SysInfoUtil.getModel());
 
-                ManagementClass mc = new ManagementClass("Win32_OperatingSystem");
-                ManagementObjectCollection moc = mc.GetInstances();
-                foreach (ManagementObject mo in moc)
+                using (ManagementClass mc = new ManagementClass("Win32_OperatingSystem"))
+                using (ManagementObjectCollection moc = mc.GetInstances())
                 {
-                    log.Info("SysInfo: OS Caption  = " + mo.Properties["Caption"].Value);
-                    log.Info("SysInfo: OS Version  = " + mo.Properties["Version"].Value);
+                    foreach (ManagementObject mo in moc)
+                    {
+                        using (mo)
+                        {
+                            log.Info("SysInfo: OS Caption  = " + mo.Properties["Caption"].Value);
+                            log.Info("SysInfo: OS Version  = " + mo.Properties["Version"].Value);
+                        }
+                    }
                 }
                 log.Info("SysInfo: CPU Name                      = " + cpuSpec.CPU_Name);
                 log.Info("SysInfo: CPU MaxClockSpeed             = " + cpuSpec.CPU_MaxClockSpeed);
@@ -584,14 +589,13 @@ namespace VellaLix.Module.RestAPI
                         mGalvelioRoomSn = response.sn;
                     }
                     mProvision.softwareVersion = VersionUtil.getSoftwareVersion();             
-                    // Unlike the user login, the room login reports success before the follow-up
-                    // requests are queued. Any exception thrown while queuing them will also fire
-                    // a second login callback carrying ServerError.
-                    mCallbacks.onRestLoginResult(response, restRes);
 
                     checkContactVersion();
                     getServerConfig();
                     getDeviceConfig();
+                    // As for the user login, the result comes after the follow-up requests are
+                    // queued, so an exception while queuing them is the only result reported.
+                    mCallbacks.onRestLoginResult(response, restRes);
 
                 }
                 catch (Exception e)
@@ -1166,9 +1170,7 @@ namespace VellaLix.Module.RestAPI
         {
             log.Info("<--validate callee password-->, number=" + number);
             Uri uri = mUris.getValidatePwd();
-            // The password goes into a hand-built JSON body, so any quote characters in it are not
-            // escaped.
-            String rqBody = "{\"number\":\"" + number + "\", \"passwd\":\"" + password + "\"}";
+            String rqBody = JsonUtil.toJson(new { number = number, passwd = password });
             HttpRequest httpRequest = new HttpPut(uri);
             httpRequest.setData(rqBody);
             HttpConnector.postExecute(httpRequest, handleValidatePWResponse);
