@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -132,8 +133,24 @@ namespace VellaLix.Tests
             Assert.Equal("Windows-SDK", (string)reg["sysType"]);
             Assert.Equal("office", (string)reg["appType"]);
 
-            mAccess.register(new RegisterVersionInfo { hwVersion = "HW-2", sysType = "Windows-SDK" });
-            Assert.Equal("HW-2", (string)waitState(s => s["registrations"].Count() == 2)["registrations"][1]["hwVersion"]);
+            // A "cmd.exe" on PATH answers "ver" as Windows 10 build 19045 does.
+            string bin = Path.Combine(Path.GetTempPath(), "vlx-cmd-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "cmd.exe"), "#!/bin/sh\nread line\necho 'Microsoft Windows [Version 10.0.19045.2364]'\n");
+            Process.Start("chmod", "+x " + Path.Combine(bin, "cmd.exe")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                mAccess.register(new RegisterVersionInfo { hwVersion = "HW-2", sysType = "Windows-SDK" });
+                JToken again = waitState(s => s["registrations"].Count() == 2)["registrations"][1];
+                Assert.Equal(("HW-2", "Windows 10"), ((string)again["hwVersion"], (string)again["osVersion"]));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(bin, true);
+            }
 
             mAccess.disconnect();
             WSConnectionStatus down = mRec.NextStatus();

@@ -14,6 +14,7 @@ namespace VellaLix.Utils.Common
         private const string Windows2008 = "6.0";
         private const string Windows7 = "6.1";
         private const string Windows8OrWindows81 = "6.2";
+        private const string Windows81 = "6.3";
         private const string Windows10 = "10.0";
 
         /// <summary>
@@ -55,25 +56,27 @@ namespace VellaLix.Utils.Common
 
         /// <summary>
         /// Checks are ordered and match by substring, so the first version string found in the
-        /// output wins; unmatched or empty output gives "Windows".
+        /// output wins; unmatched or empty output gives "Windows". Each version is matched with the
+        /// space before it, as in "[Version 10.0.19045.2364]", so a build number such as 19045.2364
+        /// does not pass for 5.2.
         /// </summary>
         public static string getOSVersion()
         {
             string ver = RunCmd("cmd.exe", "ver");
             // The test is "> 0", not ">= 0", so a match at position zero counts as not found.
-            if (ver.IndexOf(OperationSystem.Windows2000) > 0) {
+            if (ver.IndexOf(" " + OperationSystem.Windows2000) > 0) {
                 return "Windows 2000";
-            } else if (ver.IndexOf(OperationSystem.WindowsXP) > 0) {
+            } else if (ver.IndexOf(" " + OperationSystem.WindowsXP) > 0) {
                 return "Windows XP";
-            } else if (ver.IndexOf(OperationSystem.Windows2003) > 0) {
+            } else if (ver.IndexOf(" " + OperationSystem.Windows2003) > 0) {
                 return "Windows 2003";
-            } else if (ver.IndexOf(OperationSystem.Windows2008) > 0) {
+            } else if (ver.IndexOf(" " + OperationSystem.Windows2008) > 0) {
                 return "Windows 2008";
-            } else if (ver.IndexOf(OperationSystem.Windows7) > 0) {
+            } else if (ver.IndexOf(" " + OperationSystem.Windows7) > 0) {
                 return "Windows 7";
-            } else if (ver.IndexOf(OperationSystem.Windows8OrWindows81) > 0) {
+            } else if (ver.IndexOf(" " + OperationSystem.Windows8OrWindows81) > 0 || ver.IndexOf(" " + OperationSystem.Windows81) > 0) {
                 return "Windows 8";
-            } else if (ver.IndexOf(OperationSystem.Windows10) > 0) {
+            } else if (ver.IndexOf(" " + OperationSystem.Windows10) > 0) {
                 return "Windows 10";
             }
             return "Windows";
