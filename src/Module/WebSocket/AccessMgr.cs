@@ -206,16 +206,21 @@ namespace VellaLix.Module.WebSocket
             var query = new SelectQuery("SELECT * \r\n                                     FROM   Win32_NetworkAdapter \r\n                                     WHERE  Manufacturer != 'Microsoft' \r\n                                            AND NOT PNPDeviceID LIKE 'ROOT\\\\%'");
             try
             {
-                var searcher = new ManagementObjectSearcher(query);
-                var adapterList = searcher.Get();
-                foreach (var adapter in adapterList)
+                using (var searcher = new ManagementObjectSearcher(query))
+                using (var adapterList = searcher.Get())
                 {
-                    Dictionary<string, string> item = new Dictionary<string, string>();
-                    // A missing GUID is stored as null, and such an entry never equals an
-                    // interface Id.
-                    item["GUID"] = adapter["GUID"] as string;
-                    item["Description"] = adapter["Description"] as string;
-                    mPhysicalAdapters.Add(item);
+                    foreach (var adapter in adapterList)
+                    {
+                        using (adapter)
+                        {
+                            Dictionary<string, string> item = new Dictionary<string, string>();
+                            // A missing GUID is stored as null, and such an entry never equals an
+                            // interface Id.
+                            item["GUID"] = adapter["GUID"] as string;
+                            item["Description"] = adapter["Description"] as string;
+                            mPhysicalAdapters.Add(item);
+                        }
+                    }
                 }
             }
             catch (Exception ex)

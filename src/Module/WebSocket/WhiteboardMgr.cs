@@ -119,20 +119,25 @@ namespace VellaLix.Module.WebSocket
         {
             // Stopping first makes this a single shot; getExistingLines starts it again.
             this.mLineCacheTimer.Stop();
-            this.mIsCacheLine = false;
-
-            if (this.mCachedLineDict.Count>0)
+            // The socket thread fills the cache under the same lock, so no segment is added while
+            // it is flushed and cleared here.
+            lock (this.mCachedLineDict)
             {
-                foreach (var lineList in mCachedLineDict.Values)
+                this.mIsCacheLine = false;
+
+                if (this.mCachedLineDict.Count>0)
                 {
-                    foreach (var line in lineList)
+                    foreach (var lineList in mCachedLineDict.Values)
                     {
-                        //这里不走线程了
-                        this.mCallbacks.onWhiteboardLineDrawed(line);
+                        foreach (var line in lineList)
+                        {
+                            //这里不走线程了
+                            this.mCallbacks.onWhiteboardLineDrawed(line);
+                        }
                     }
                 }
+                this.mCachedLineDict.Clear();
             }
-            this.mCachedLineDict.Clear();
         }
         #endregion
 
@@ -144,8 +149,8 @@ namespace VellaLix.Module.WebSocket
                 logger.Info(string.Format("onWhiteboardStateChanged data: {0}", info.data));
                 WhiteboardUrlData urlData = JsonUtil.toObject(info.data, typeof(WhiteboardUrlData)) as WhiteboardUrlData;
 
-                // A missing or null action throws here, and the empty catch swallows it, so the
-                // message is ignored.
+                // A missing or null action throws here, and the catch logs it, so the message is
+                // ignored.
                 if (urlData.action.Equals("start", StringComparison.InvariantCultureIgnoreCase))
                 {
                     mIsOpenBySelf = isOpenBySelf;
@@ -161,9 +166,9 @@ namespace VellaLix.Module.WebSocket
                     this.mIsOpenBySelf = false;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                logger.Error("onWhiteboardStateChanged failed: " + e.Message, e);
             }
         }
 
@@ -588,58 +593,62 @@ namespace VellaLix.Module.WebSocket
 
         private void processForDrawLineResponse(String jsonStr)
         {
-            if (this.mIsCacheLine)
+            // The cache and its flag are shared with the cache timer's tick on the dispatcher thread.
+            lock (this.mCachedLineDict)
             {
-                Object retData = JsonUtil.toObject(jsonStr, typeof(DrawLineResponseData));
-                if (retData != null)
+                if (this.mIsCacheLine)
                 {
-                    DrawLineResponseData responseData = retData as DrawLineResponseData;
-                    // Segments are grouped by sender id and line seq, e.g. "u1&seq=3".
-                    String lineId = this.GetLineId(responseData.id, responseData.seq);
-                    //1、先缓存线段信息
-                    if (this.mCachedLineDict.Keys.Contains(lineId))
+                    Object retData = JsonUtil.toObject(jsonStr, typeof(DrawLineResponseData));
+                    if (retData != null)
                     {
-                        this.mCachedLineDict[lineId].Add(responseData);
-                    }
-                    else
-                    {
-                        List<DrawLineResponseData> lineList = new List<DrawLineResponseData>();
-                        lineList.Add(responseData);
-                        this.mCachedLineDict.Add(lineId, lineList);
-                    }
-                    //2、继续搜集，直到收到线结束信息
-                    if (responseData.IsLineEnd())
-                    {
-                        var cachedLineList = this.mCachedLineDict[lineId];
-                        if (cachedLineList.Count > 0)
+                        DrawLineResponseData responseData = retData as DrawLineResponseData;
+                        // Segments are grouped by sender id and line seq, e.g. "u1&seq=3".
+                        String lineId = this.GetLineId(responseData.id, responseData.seq);
+                        //1、先缓存线段信息
+                        if (this.mCachedLineDict.Keys.Contains(lineId))
                         {
-                            // The merged line copies type, id, seq and colour from the first
-                            // segment and joins the points of all segments in arrival order.
-                            DrawLineResponseData fakeLine = new DrawLineResponseData();
-                            fakeLine.type = cachedLineList[0].type;
-                            fakeLine.id = cachedLineList[0].id;
-                            fakeLine.seq = cachedLineList[0].seq;
-                            fakeLine.c = cachedLineList[0].c;
-                            //合并绘制点
-                            var newPts = new List<WhiteboardPoint>();
-                            foreach (var line in cachedLineList)
+                            this.mCachedLineDict[lineId].Add(responseData);
+                        }
+                        else
+                        {
+                            List<DrawLineResponseData> lineList = new List<DrawLineResponseData>();
+                            lineList.Add(responseData);
+                            this.mCachedLineDict.Add(lineId, lineList);
+                        }
+                        //2、继续搜集，直到收到线结束信息
+                        if (responseData.IsLineEnd())
+                        {
+                            var cachedLineList = this.mCachedLineDict[lineId];
+                            if (cachedLineList.Count > 0)
                             {
-                                newPts.AddRange(line.p);
+                                // The merged line copies type, id, seq and colour from the first
+                                // segment and joins the points of all segments in arrival order.
+                                DrawLineResponseData fakeLine = new DrawLineResponseData();
+                                fakeLine.type = cachedLineList[0].type;
+                                fakeLine.id = cachedLineList[0].id;
+                                fakeLine.seq = cachedLineList[0].seq;
+                                fakeLine.c = cachedLineList[0].c;
+                                //合并绘制点
+                                var newPts = new List<WhiteboardPoint>();
+                                foreach (var line in cachedLineList)
+                                {
+                                    newPts.AddRange(line.p);
+                                }
+                                fakeLine.p = newPts.ToArray();
+                                this.mCallbacks.onWhiteboardLineDrawed(fakeLine);
+                                this.mCachedLineDict.Remove(lineId);
                             }
-                            fakeLine.p = newPts.ToArray();
-                            this.mCallbacks.onWhiteboardLineDrawed(fakeLine);
-                            this.mCachedLineDict.Remove(lineId);
                         }
                     }
                 }
-            }
-            else
-            {
-                Object retData = JsonUtil.toObject(jsonStr, typeof(DrawLineResponseData));
-                if (retData != null)
+                else
                 {
-                    DrawLineResponseData responseData = retData as DrawLineResponseData;
-                    this.mCallbacks.onWhiteboardLineDrawed(responseData);
+                    Object retData = JsonUtil.toObject(jsonStr, typeof(DrawLineResponseData));
+                    if (retData != null)
+                    {
+                        DrawLineResponseData responseData = retData as DrawLineResponseData;
+                        this.mCallbacks.onWhiteboardLineDrawed(responseData);
+                    }
                 }
             }
         }
@@ -814,15 +823,20 @@ namespace VellaLix.Module.WebSocket
                                             AND NOT PNPDeviceID LIKE 'ROOT\\%'");
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-                ManagementObjectCollection managementObjects = searcher.Get();
-                foreach (ManagementBaseObject info in managementObjects)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+                using (ManagementObjectCollection managementObjects = searcher.Get())
                 {
-                    Dictionary<String, String> item = new Dictionary<String, String>();
-                    // A null GUID is stored as null and never matches an interface id.
-                    item["GUID"] = info["GUID"] as String;
-                    item["Description"] = info["Description"] as String;
-                    mPhysicalAdapters.Add(item);
+                    foreach (ManagementBaseObject info in managementObjects)
+                    {
+                        using (info)
+                        {
+                            Dictionary<String, String> item = new Dictionary<String, String>();
+                            // A null GUID is stored as null and never matches an interface id.
+                            item["GUID"] = info["GUID"] as String;
+                            item["Description"] = info["Description"] as String;
+                            mPhysicalAdapters.Add(item);
+                        }
+                    }
                 }
             }
             catch (Exception e)
