@@ -297,7 +297,7 @@ namespace VellaLix.Service
         }
         public void ShowLocalPreviewMuteIcon(WinXYSDK.VideoCaptureOrdinalManaged ordinal, bool bShowMuteIcon)
         {
-            mNativeMedia.ShowLocalPreviewMuteIcon(VideoCaptureOrdinalManaged.VIDEO_CAPTURE_ORDINAL_PEOPLE, bShowMuteIcon);
+            mNativeMedia.ShowLocalPreviewMuteIcon(ordinal, bShowMuteIcon);
         }
 
         public void SetAudioSpeakerPosition(String position)
@@ -937,7 +937,7 @@ namespace VellaLix.Service
 
         public void dbClearAllCallRecordInfo(bool waitDone = false)
         {
-            mDbMgr.clearAllCallRecordInfo(false);
+            mDbMgr.clearAllCallRecordInfo(waitDone);
         }
 
         public void dbUpdateAppSettings(DBAppSettingsInfo appSettingsInfo)
@@ -1505,12 +1505,12 @@ namespace VellaLix.Service
         public void onMediaFileEvent(MediaFileEventArgMananged arg)
         {
             mLogger.Info("onMediaFileEvent: event type " +  arg.eventType + " error code " + arg.errorCode + " progress " + arg.position + " hasAudio " + arg.hasAudio + " hasVideo " + arg.hasVideo + " width " + arg.videoWidth + " height " +  arg.videoHeight + " aw " + arg.aspectRatioW + " ah " + arg.aspectRatioH + " duration "  + arg.duration);
-            // A loaded file starts native rendering. Started and error events stop it, so
-            // rendering runs only between load and start.
+            // A loaded file starts native rendering, which goes on through playback. An error
+            // event stops it.
             if (arg.eventType == MediaFileEventTypeMananged.MEDIA_FILE_LOADED)
             {
                 mNativeMedia.StartMediafileRendering();
-            } else if (arg.eventType == MediaFileEventTypeMananged.MEDIA_FILE_STARTED || arg.eventType == MediaFileEventTypeMananged.MEDIA_FILE_ERROR)
+            } else if (arg.eventType == MediaFileEventTypeMananged.MEDIA_FILE_ERROR)
             {
                 mNativeMedia.StopMediafileRendering();
             }

@@ -140,6 +140,9 @@ namespace VellaLix.Module.CTX
             catch (ScreenCaptureException e)
             {
                 log.Warn("fail to merge slice", e);
+                // Tiles swapped in before the failure were never sent, so the next frame sends
+                // every tile again.
+                reset();
                 foreach (KeyValuePair<int, MemoryStream> kvp in mJpgStreams)
                 {
                     kvp.Value.Close();

@@ -36,6 +36,7 @@ namespace VellaLix.Module.CTX
         private IContentSenderCabllbacks mCallbacks;
 
         private System.Drawing.Rectangle mSelScreenRect = new System.Drawing.Rectangle();
+        private readonly object mSelScreenRectLock = new object();
 
         public ContentSender(IContentSenderCabllbacks callbacks)
         {
@@ -85,12 +86,15 @@ namespace VellaLix.Module.CTX
         }
 
         /// <summary>
-        /// Read by the worker on its next loop with no locking; a Rectangle is a struct, so the
-        /// worker gets a copy of it.
+        /// Read by the worker on its next loop under the same lock, so it never sees half of an
+        /// update; a Rectangle is a struct, so the worker gets a copy of it.
         /// </summary>
         public void setSeleteScreenRect(System.Drawing.Rectangle rect)
         {
-            mSelScreenRect = rect;
+            lock (mSelScreenRectLock)
+            {
+                mSelScreenRect = rect;
+            }
         }
 
         private void run(string url, string pathAndQuery, string key)
@@ -117,7 +121,12 @@ namespace VellaLix.Module.CTX
                 try
                 {
                     long b = sw.ElapsedMilliseconds;
-                    var connectionMap = captureMgr.CaptureScreen(this.mSelScreenRect);
+                    System.Drawing.Rectangle selScreenRect;
+                    lock (mSelScreenRectLock)
+                    {
+                        selScreenRect = this.mSelScreenRect;
+                    }
+                    var connectionMap = captureMgr.CaptureScreen(selScreenRect);
 
                     cap = 0;
                     if (connectionMap != null)

@@ -98,9 +98,9 @@ namespace VellaLix.Module.CTX
                     {
                         if (cursorInfo.flags == User32.CURSOR_SHOWING)
                         {
-                            // The cursor is drawn at its absolute screen position. This lines up
-                            // with the image only when rect starts at 0,0.
-                            User32.DrawIcon(dc.GetHdc(), cursorInfo.ptScreenPos.x, cursorInfo.ptScreenPos.y, cursorInfo.hCursor);
+                            // The cursor's screen position is made relative to the rect's
+                            // top-left corner, where the image starts.
+                            User32.DrawIcon(dc.GetHdc(), cursorInfo.ptScreenPos.x - rect.Left, cursorInfo.ptScreenPos.y - rect.Top, cursorInfo.hCursor);
                             // The HDC must be released before the Graphics object is used or
                             // disposed again.
                             dc.ReleaseHdc();
@@ -148,7 +148,7 @@ namespace VellaLix.Module.CTX
                     }
                     finally
                     {
-                        if (needDispose)
+                        if (needDispose && resizedSnapshot != null)
                         {
                             resizedSnapshot.Dispose();
                         }

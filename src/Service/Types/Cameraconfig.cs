@@ -51,11 +51,7 @@ namespace VellaLix.Service.Types
         /// </summary>
         public int mCameraZoomPos = 0;
 
-		/// <summary>
-		/// This method hides object.ToString instead of overriding it. Calls through an object
-		/// reference or string concatenation use the default text.
-		/// </summary>
-		public string ToString()
+		public override string ToString()
 		{
 			return "DBCameraPresetInfo, Pan:" + mCameraPanPos + ", Tilt: " + mCameraTiltPos + ", zoom: "+mCameraZoomPos;
 		}
