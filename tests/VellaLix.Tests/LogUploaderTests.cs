@@ -27,7 +27,7 @@ namespace VellaLix.Tests
         {
             public readonly BlockingCollection<object[]> Results = new BlockingCollection<object[]>();
             public readonly ConcurrentQueue<int> Progress = new ConcurrentQueue<int>();
-            /// <summary>Reset, it holds the log thread in the next result report.</summary>
+            /// <summary>While reset, a result report holds the log thread until it is set.</summary>
             public readonly ManualResetEventSlim Gate = new ManualResetEventSlim(true);
 
             public void onLogUploadResult(LogType type, bool result, int errorCode)
