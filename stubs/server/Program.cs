@@ -20,12 +20,13 @@ app.Use(async (c, next) =>
         var ms = new MemoryStream();
         await c.Request.Body.CopyToAsync(ms);
         c.Items["raw"] = ms.ToArray();
-        if (!c.Request.Path.StartsWithSegments("/stub"))
-        {
-            store.Record(c);
-        }
     }
     await next();
+    // A request is recorded once it has been handled, so a test that saw it can read its effect.
+    if (!c.WebSockets.IsWebSocketRequest && !c.Request.Path.StartsWithSegments("/stub"))
+    {
+        store.Record(c);
+    }
 });
 Rest.Map(app, store);
 LogUploads.Map(app, store);

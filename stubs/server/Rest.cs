@@ -480,7 +480,7 @@ public static class Rest
 
         // Reports: event reports and CDRs are kept in the received list.
         app.MapPost(P + "eventReport", (HttpContext c) => L(() =>
-            J(new JsonObject { ["received"] = s.Received.Count(r => (string?)r!["path"] == c.Request.Path.Value) })));
+            J(new JsonObject { ["received"] = s.Received.Count(r => (string?)r!["path"] == c.Request.Path.Value) + 1 })));
 
         // Stand-in-only paths for tests.
         app.MapPost("/stub/accounts", (HttpContext c) => L(() =>
