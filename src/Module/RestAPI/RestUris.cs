@@ -89,7 +89,7 @@ namespace VellaLix.Module.RestAPI
             string str = string.Empty;
             if (host.IndexOf("//") == -1)
             {
-               str = "https://" + host + path; ;
+               str = "https://" + host + path;
             }
             else
             {
@@ -274,7 +274,7 @@ namespace VellaLix.Module.RestAPI
         public Uri getDevicesList()
         {
             string query;
-            query = query = string.Format("securityKey={0}", mSecureKey) + mUrlDeviceType;
+            query = string.Format("securityKey={0}", mSecureKey) + mUrlDeviceType;
             string path = string.Format((mPathPrefix + "user/{0}/nemos"), userid.ToString());
 
             return httpUri(mServer, path, query,null);
@@ -686,8 +686,7 @@ namespace VellaLix.Module.RestAPI
                 string query = string.Format("version={0}&securityKey={1}&customizedkey={2}", mH5Version, mSecureKey, mCustomerKey);
                 // "{0}" takes the conference number. Any literal brace in the key or version would
                 // break the caller's Format.
-                string url = mServerCofig.conferenceControlUrl + "?conferenceNo={0}&platform=pc&" + query;
-                return url;
+                return mServerCofig.conferenceControlUrl + "?conferenceNo={0}&platform=pc&" + query;
             }
             return string.Empty;
         }
@@ -699,8 +698,7 @@ namespace VellaLix.Module.RestAPI
                 // The query starts with '&' and is appended after "platform=pc&", which produces
                 // "&&" in the URL.
                 string query = string.Format("&version={0}&securityKey={1}&customizedkey={2}", mH5Version, mSecureKey, mCustomerKey);
-                string url = mServerCofig.shareCenterUrl + "?{0}&platform=pc&" + query;
-                return url;
+                return mServerCofig.shareCenterUrl + "?{0}&platform=pc&" + query;
             }
             return string.Empty;
         }
@@ -711,8 +709,7 @@ namespace VellaLix.Module.RestAPI
             {
                 // Has no placeholder, so it is ready to use. The entry URL is expected to end so
                 // that "list" can be appended directly.
-                string url = mServerCofig.pcclientLiveEntryUrl + "list?uid=" + userid + "&version=" + mH5Version + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcclientLiveEntryUrl + "list?uid=" + userid + "&version=" + mH5Version + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -723,8 +720,7 @@ namespace VellaLix.Module.RestAPI
             {
                 // "{0}" comes right after "control", so the caller's value must start the query
                 // itself, for example "?id=...".
-                string url = mServerCofig.pcclientLiveEntryUrl + "control{0}&version=" + mH5Version + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcclientLiveEntryUrl + "control{0}&version=" + mH5Version + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -733,8 +729,7 @@ namespace VellaLix.Module.RestAPI
         {
             if (mServerCofig != null && mServerCofig.pcclientLiveEntryUrl != null && mServerCofig.pcclientLiveEntryUrl.Length > 0)
             {
-                string url = mServerCofig.pcclientLiveEntryUrl + "manage{0}&uid=" + userid + "&version=" + mH5Version + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcclientLiveEntryUrl + "manage{0}&uid=" + userid + "&version=" + mH5Version + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -745,8 +740,7 @@ namespace VellaLix.Module.RestAPI
             {
                 // "{0}" comes right after the base URL, so the caller must supply the query start
                 // or path ending, since the next part begins with '&'.
-                string url = mServerCofig.pcScheduledMeetingUrl + "{0}&version=" + mH5Version + "&securityKey="+ mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcScheduledMeetingUrl + "{0}&version=" + mH5Version + "&securityKey="+ mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -755,8 +749,7 @@ namespace VellaLix.Module.RestAPI
         {
             if (mServerCofig != null && mServerCofig.pcEditScheduledMeetingUrl != null && mServerCofig.pcEditScheduledMeetingUrl.Length > 0)
             {
-                string url = mServerCofig.pcEditScheduledMeetingUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcEditScheduledMeetingUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -766,8 +759,7 @@ namespace VellaLix.Module.RestAPI
             if (mServerCofig != null && mServerCofig.pcJoinMeetingUrl != null
                 && mServerCofig.pcJoinMeetingUrl.Length > 0)
             {
-                string url = mServerCofig.pcJoinMeetingUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcJoinMeetingUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -777,8 +769,7 @@ namespace VellaLix.Module.RestAPI
             if (mServerCofig != null && mServerCofig.pcInviteMeetingUrl != null
                 && mServerCofig.pcInviteMeetingUrl.Length > 0)
             {
-                string url = mServerCofig.pcInviteMeetingUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcInviteMeetingUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -787,8 +778,7 @@ namespace VellaLix.Module.RestAPI
             if (mServerCofig != null && mServerCofig.pcHostMeetingUrl != null
                 && mServerCofig.pcHostMeetingUrl.Length > 0)
             {
-                string url = mServerCofig.pcHostMeetingUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcHostMeetingUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -798,8 +788,7 @@ namespace VellaLix.Module.RestAPI
             if (mServerCofig != null && mServerCofig.pcEditLiveUrl != null
                 && mServerCofig.pcEditLiveUrl.Length > 0)
             {
-                string url = mServerCofig.pcEditLiveUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcEditLiveUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -809,8 +798,7 @@ namespace VellaLix.Module.RestAPI
             if (mServerCofig != null && mServerCofig.pcCalendarUrl != null
                 && mServerCofig.pcCalendarUrl.Length > 0)
             {
-                string url = mServerCofig.pcCalendarUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcCalendarUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -824,8 +812,7 @@ namespace VellaLix.Module.RestAPI
                 // back to contentSourceServer.
                 String defaultSearchServer = String.IsNullOrEmpty(mServerCofig.webServerUrl) ? mServerCofig.contentSourceServer : mServerCofig.webServerUrl;
 
-                string url = mServerCofig.pcContactUrl + "?{0}&h=" + defaultSearchServer + "&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcContactUrl + "?{0}&h=" + defaultSearchServer + "&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -835,8 +822,7 @@ namespace VellaLix.Module.RestAPI
             if (mServerCofig != null && mServerCofig.pcMeetingDetailUrl != null
                 && mServerCofig.pcMeetingDetailUrl.Length > 0)
             {
-                string url = mServerCofig.pcMeetingDetailUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
-                return url;
+                return mServerCofig.pcMeetingDetailUrl + "{0}&version=" + mH5Version + "&securityKey=" + mSecureKey + "&customizedkey=" + mCustomerKey;
             }
             return string.Empty;
         }
@@ -1086,8 +1072,7 @@ namespace VellaLix.Module.RestAPI
         /// </summary>
         public string getGalvelioRoomLiveUrl()
         {
-            string url = string.Format(mServer + "/live/liveVideo/galvelio/?securityKey={0}", mSecureKey);
-            return url;
+            return string.Format(mServer + "/live/liveVideo/galvelio/?securityKey={0}", mSecureKey);
         }
 
         public Uri getConnectTestReportUrl()
