@@ -361,10 +361,9 @@ namespace VellaLix.Module.RestAPI
         public void anonymousLogout()
         {
             Uri uri = mUris.getLogout();
-            // This local variable shadows the loginRequest field. The field itself is left
-            // unchanged by anonymous logout.
-            HttpRequest loginRequest = new HttpPut(uri);
-            HttpConnector.postExecute(loginRequest, handleAnonLogoutResponse);
+            // The loginRequest field is left unchanged by anonymous logout.
+            HttpRequest httpRequest = new HttpPut(uri);
+            HttpConnector.postExecute(httpRequest, handleAnonLogoutResponse);
         }
 
         private void handleAnonLogoutResponse(HttpResponse httpResponse)
@@ -426,8 +425,7 @@ namespace VellaLix.Module.RestAPI
                 string strQueryResult = System.Text.Encoding.UTF8.GetString(httpResponse.Data);
                 SDKUserResponse response = (SDKUserResponse)JsonUtil.toObject(strQueryResult, typeof(SDKUserResponse));
                 
-                // Success is passed to the callback as 0, not as a named result value.
-                mCallbacks.onRestSDKUserResponse(response,0);
+                mCallbacks.onRestSDKUserResponse(response,RestAPIResults.NoError);
 
             }
             else
@@ -466,8 +464,7 @@ namespace VellaLix.Module.RestAPI
             {
                 string strQueryResult = System.Text.Encoding.UTF8.GetString(httpResponse.Data);
                 SDKConferenceResponse response = (SDKConferenceResponse)JsonUtil.toObject(strQueryResult, typeof(SDKConferenceResponse));
-                // Success is again passed as 0, so the callback must treat 0 as no error.
-                mCallbacks.onRestSDKConferenceResponse(response, 0);
+                mCallbacks.onRestSDKConferenceResponse(response, RestAPIResults.NoError);
 
             }
             else
@@ -1547,16 +1544,16 @@ namespace VellaLix.Module.RestAPI
             log.Info("<--registerAccount--> ");
             Uri uri = mUris.getRegisterUrl();
             HttpRequest httpRequest = new HttpPost(uri);
-            RegisterProfile rrProfile = new RegisterProfile();
-            RegisterUserProfile rssProfile = new RegisterUserProfile();
-            rssProfile.cellPhone = cellPhone;
-            rssProfile.displayName = displayName;
-            rrProfile.password = password;
-            rrProfile.loginIdentifier = cellPhone;
-            rrProfile.verificationCode = verificationCode;
-            rrProfile.email = email;
-            rrProfile.user = rssProfile;
-            string rqBody = JsonUtil.toJson(rrProfile);
+            RegisterProfile registerProfile = new RegisterProfile();
+            RegisterUserProfile registerUser = new RegisterUserProfile();
+            registerUser.cellPhone = cellPhone;
+            registerUser.displayName = displayName;
+            registerProfile.password = password;
+            registerProfile.loginIdentifier = cellPhone;
+            registerProfile.verificationCode = verificationCode;
+            registerProfile.email = email;
+            registerProfile.user = registerUser;
+            string rqBody = JsonUtil.toJson(registerProfile);
             httpRequest.setData(rqBody);
             HttpConnector.postExecute(httpRequest, handleRegisterResponse);
         }
