@@ -105,7 +105,7 @@ namespace VellaLix.Module.RestAPI
 
                 if (notificationList.events == null)
                 {
-                    return; ;
+                    return;
                 }
 
                 if (notificationList.events.Count == 0)
@@ -356,8 +356,7 @@ namespace VellaLix.Module.RestAPI
                 UploadLogNotificationContent content = (UploadLogNotificationContent)JsonUtil.toObject(notif, typeof(UploadLogNotificationContent));
                 string requestId = content.content.requestId;
 
-                string note = "Triggered by administrator";
-                mLogMgr.uploadLog(note, true);
+                mLogMgr.uploadLog("Triggered by administrator", true);
             }
             else if (nonPersistentNotif.subType == NonPersistentNotification.SCHEDULE_MEETING)
             {
@@ -381,10 +380,10 @@ namespace VellaLix.Module.RestAPI
                 }
 
                 //just for schedule meeting instant callback
-                ScheduledEvent mEvent = new ScheduledEvent();
+                ScheduledEvent scheduledEvent = new ScheduledEvent();
                 try
                 {
-                    mEvent = (ScheduledEvent)JsonUtil.toObject(nonPersistentNotif.content.requestContent, typeof(ScheduledEvent));
+                    scheduledEvent = (ScheduledEvent)JsonUtil.toObject(nonPersistentNotif.content.requestContent, typeof(ScheduledEvent));
                 }
                 catch (Exception ex)
                 {
@@ -392,9 +391,9 @@ namespace VellaLix.Module.RestAPI
                     return;
                 }
 
-                if (mEvent != null)
+                if (scheduledEvent != null)
                 {
-                    mCallbacks.onAccessServerScheduleEventNotify(mEvent, ScheduledEventType.Reminder);
+                    mCallbacks.onAccessServerScheduleEventNotify(scheduledEvent, ScheduledEventType.Reminder);
                 }
             }
             else if (nonPersistentNotif.subType == NonPersistentNotification.INVITE_CALL)
