@@ -161,8 +161,8 @@ namespace VellaLix.Module.RestAPI
         /// </summary>
         private bool isLowSpecPC(CPUSpec cpuSpec)
         {
-            UInt32 c = (UInt32)(cpuSpec.CPU_NumberOfLogicalProcessors * cpuSpec.CPU_MaxClockSpeed);
-            if (c < 6000) return true;
+            UInt32 totalClockSpeed = (UInt32)(cpuSpec.CPU_NumberOfLogicalProcessors * cpuSpec.CPU_MaxClockSpeed);
+            if (totalClockSpeed < 6000) return true;
             return false;
         }
         
