@@ -2225,7 +2225,7 @@ namespace VellaLix.Module.DataCenter
                     dict = new Dictionary<string, Dictionary<int, DATA.DBCameraPresetInfo>>();
                     string location;
                     int index;
-                    Dictionary<int, DATA.DBCameraPresetInfo> todoDict;
+                    Dictionary<int, DATA.DBCameraPresetInfo> presetsAtLocation;
                     foreach (DataRow dataRow in ds.Tables[cameraPresetTableName].Rows)
                     {
                         try
@@ -2234,33 +2234,33 @@ namespace VellaLix.Module.DataCenter
                             index = (int)dataRow["index"];
 
                             // location
-                            todoDict = null;
+                            presetsAtLocation = null;
                             if (dict.ContainsKey(location))
                             {
-                                todoDict = dict[location];
+                                presetsAtLocation = dict[location];
                             }
                             else
                             {
-                                todoDict = new Dictionary<int, DATA.DBCameraPresetInfo>();
-                                dict.Add(location, todoDict);
+                                presetsAtLocation = new Dictionary<int, DATA.DBCameraPresetInfo>();
+                                dict.Add(location, presetsAtLocation);
                             }
 
                             // index
-                            DATA.DBCameraPresetInfo todoInfo = null;
-                            if (todoDict.ContainsKey(index))
+                            DATA.DBCameraPresetInfo preset = null;
+                            if (presetsAtLocation.ContainsKey(index))
                             {
-                                todoInfo = todoDict[index];
+                                preset = presetsAtLocation[index];
                             }
                             else
                             {
-                                todoInfo = new DATA.DBCameraPresetInfo();
-                                todoDict.Add(index, todoInfo);
+                                preset = new DATA.DBCameraPresetInfo();
+                                presetsAtLocation.Add(index, preset);
                             }
 
-                            todoInfo.mCameraPanPos = (int)dataRow["panPos"];
-                            todoInfo.mCameraTiltPos = (int)dataRow["tiltPos"];
-                            todoInfo.mCameraZoomPos = (int)dataRow["zoomPos"];
-                            todoInfo.mCurPosImageCapturePath = (string)dataRow["imagePath"];
+                            preset.mCameraPanPos = (int)dataRow["panPos"];
+                            preset.mCameraTiltPos = (int)dataRow["tiltPos"];
+                            preset.mCameraZoomPos = (int)dataRow["zoomPos"];
+                            preset.mCurPosImageCapturePath = (string)dataRow["imagePath"];
                         }
                         catch (Exception ex)
                         {
@@ -2632,7 +2632,7 @@ namespace VellaLix.Module.DataCenter
                     dict = new Dictionary<string, Dictionary<int, DATA.DBCameraAutoSwitchInfo>>();
                     string location;
                     int index;
-                    Dictionary<int, DATA.DBCameraAutoSwitchInfo> todoDict;
+                    Dictionary<int, DATA.DBCameraAutoSwitchInfo> switchesAtLocation;
                     foreach (DataRow dataRow in ds.Tables[cameraAutoSwitchTableName].Rows)
                     {
                         try
@@ -2641,31 +2641,31 @@ namespace VellaLix.Module.DataCenter
                             index = (int)dataRow["micChannel"];
 
                             // location
-                            todoDict = null;
+                            switchesAtLocation = null;
                             if (dict.ContainsKey(location))
                             {
-                                todoDict = dict[location];
+                                switchesAtLocation = dict[location];
                             }
                             else
                             {
-                                todoDict = new Dictionary<int, DATA.DBCameraAutoSwitchInfo>();
-                                dict.Add(location, todoDict);
+                                switchesAtLocation = new Dictionary<int, DATA.DBCameraAutoSwitchInfo>();
+                                dict.Add(location, switchesAtLocation);
                             }
 
                             // index
-                            DATA.DBCameraAutoSwitchInfo todoInfo = null;
-                            if (todoDict.ContainsKey(index))
+                            DATA.DBCameraAutoSwitchInfo autoSwitch = null;
+                            if (switchesAtLocation.ContainsKey(index))
                             {
-                                todoInfo = todoDict[index];
+                                autoSwitch = switchesAtLocation[index];
                             }
                             else
                             {
-                                todoInfo = new DATA.DBCameraAutoSwitchInfo();
-                                todoDict.Add(index, todoInfo);
+                                autoSwitch = new DATA.DBCameraAutoSwitchInfo();
+                                switchesAtLocation.Add(index, autoSwitch);
                             }
 
-                            todoInfo.mCameraLocation = (string)dataRow["cameraLocation"];
-                            todoInfo.mIsPrimaryCamera = (bool)dataRow["isPrimary"];
+                            autoSwitch.mCameraLocation = (string)dataRow["cameraLocation"];
+                            autoSwitch.mIsPrimaryCamera = (bool)dataRow["isPrimary"];
                         }
                         catch (Exception ex)
                         {
