@@ -750,7 +750,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -842,7 +842,7 @@ namespace VellaLix.Module.DataCenter
                     cmd.Parameters.AddWithValue("@id", id);
                     cmd.Parameters.AddWithValue("@gourpId", groupId);
 
-                    int rltd = (int)cmd.ExecuteNonQuery();
+                    int rltd = cmd.ExecuteNonQuery();
 
                     if (rltd <= 0)
                     {
@@ -875,7 +875,7 @@ namespace VellaLix.Module.DataCenter
                     string sql = "delete from " + tablename + " where id='" + escapeSql(id) + "'";
 
                     OleDbCommand cmd = new OleDbCommand(sql, conn);
-                    int rltd = (int)cmd.ExecuteNonQuery();
+                    int rltd = cmd.ExecuteNonQuery();
                     if (rltd <= 0)
                     {
                         log.Error("delete enterprise group contact (" + id + ") failure");
@@ -900,7 +900,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("clear AllEntGroupConInfo failure");
@@ -1081,7 +1081,7 @@ namespace VellaLix.Module.DataCenter
                     cmd.Parameters.AddWithValue("@url", contactInfo.url);
                     cmd.Parameters.AddWithValue("@deviceType", contactInfo.deviceType);
 
-                    int rltd = (int)cmd.ExecuteNonQuery();
+                    int rltd = cmd.ExecuteNonQuery();
 
                     if (rltd <= 0)
                     {
@@ -1119,7 +1119,7 @@ namespace VellaLix.Module.DataCenter
                     string sql = "delete from " + tablename + " where id='" + escapeSql(id) + "'";
 
                     OleDbCommand cmd = new OleDbCommand(sql, conn);
-                    int rltd = (int)cmd.ExecuteNonQuery();
+                    int rltd = cmd.ExecuteNonQuery();
                     if (rltd <= 0)
                     {
                         log.Error("delete enterprise contact (" + id + ") failure");
@@ -1155,7 +1155,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("clear user callRecordInfo failure");
@@ -1183,7 +1183,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("clear user callRecordInfo failure");
@@ -1272,7 +1272,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -1413,7 +1413,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -1500,7 +1500,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -1569,7 +1569,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -1640,7 +1640,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd < 0)
                 {
                     log.Error("del GalvelioRoomConfig failure");
@@ -1665,7 +1665,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd < 0)
                 {
                     log.Error("clear GalvelioRoomConfig failure");
@@ -1828,7 +1828,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2083,7 +2083,7 @@ namespace VellaLix.Module.DataCenter
                 string sql = "delete from " + tablename;
 
                 cmd = new OleDbCommand(sql, conn);
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2127,7 +2127,7 @@ namespace VellaLix.Module.DataCenter
                 }
 
                 cmd = new OleDbCommand(sql, conn);
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2189,7 +2189,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2292,7 +2292,7 @@ namespace VellaLix.Module.DataCenter
                 string sql = "delete from " + tablename;
 
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2318,7 +2318,7 @@ namespace VellaLix.Module.DataCenter
                 string sql = "delete from " + tablename + " where mCameraKeyId='" + escapeSql(KeyId) + "'";
 
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2370,7 +2370,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2498,7 +2498,7 @@ namespace VellaLix.Module.DataCenter
                 string sql = "delete from " + tablename;
 
                 cmd = new OleDbCommand(sql, conn);
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2542,7 +2542,7 @@ namespace VellaLix.Module.DataCenter
                 }
 
                 cmd = new OleDbCommand(sql, conn);
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2596,7 +2596,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2713,7 +2713,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2849,7 +2849,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -2882,7 +2882,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("delete user(" + userID + ") failure");
@@ -2914,7 +2914,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("clear users failure");
@@ -3080,7 +3080,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -3109,7 +3109,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("delete CallRecordInfo(" + recordID + ") failure");
@@ -3136,7 +3136,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("clear user(" + userID + ") callRecordInfo failure");
@@ -3174,7 +3174,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("clear user callRecordInfo failure");
@@ -3345,7 +3345,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
@@ -3374,7 +3374,7 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
                 if (rltd <= 0)
                 {
                     log.Error("delete ScheduleInfo(" + id + ") failure");
@@ -3544,7 +3544,7 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = (int)cmd.ExecuteNonQuery();
+                int rltd = cmd.ExecuteNonQuery();
 
                 if (rltd <= 0)
                 {
