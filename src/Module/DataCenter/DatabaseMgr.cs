@@ -750,9 +750,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("update proxy info failure");
                 }
@@ -842,9 +842,9 @@ namespace VellaLix.Module.DataCenter
                     cmd.Parameters.AddWithValue("@id", id);
                     cmd.Parameters.AddWithValue("@gourpId", groupId);
 
-                    int rltd = cmd.ExecuteNonQuery();
+                    int rowsAffected = cmd.ExecuteNonQuery();
 
-                    if (rltd <= 0)
+                    if (rowsAffected <= 0)
                     {
                         log.Error("add/update enterprise group contact (" + id + ") failure");
                     }
@@ -875,8 +875,8 @@ namespace VellaLix.Module.DataCenter
                     string sql = "delete from " + tablename + " where id='" + escapeSql(id) + "'";
 
                     OleDbCommand cmd = new OleDbCommand(sql, conn);
-                    int rltd = cmd.ExecuteNonQuery();
-                    if (rltd <= 0)
+                    int rowsAffected = cmd.ExecuteNonQuery();
+                    if (rowsAffected <= 0)
                     {
                         log.Error("delete enterprise group contact (" + id + ") failure");
                     }
@@ -900,8 +900,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear AllEntGroupConInfo failure");
                 }
@@ -1081,9 +1081,9 @@ namespace VellaLix.Module.DataCenter
                     cmd.Parameters.AddWithValue("@url", contactInfo.url);
                     cmd.Parameters.AddWithValue("@deviceType", contactInfo.deviceType);
 
-                    int rltd = cmd.ExecuteNonQuery();
+                    int rowsAffected = cmd.ExecuteNonQuery();
 
-                    if (rltd <= 0)
+                    if (rowsAffected <= 0)
                     {
                         log.Error("add/update enterprise contact (" + contactInfo.id + ") failure");
                     }
@@ -1119,8 +1119,8 @@ namespace VellaLix.Module.DataCenter
                     string sql = "delete from " + tablename + " where id='" + escapeSql(id) + "'";
 
                     OleDbCommand cmd = new OleDbCommand(sql, conn);
-                    int rltd = cmd.ExecuteNonQuery();
-                    if (rltd <= 0)
+                    int rowsAffected = cmd.ExecuteNonQuery();
+                    if (rowsAffected <= 0)
                     {
                         log.Error("delete enterprise contact (" + id + ") failure");
                     }
@@ -1155,8 +1155,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear user callRecordInfo failure");
                 }
@@ -1183,8 +1183,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear user callRecordInfo failure");
                 }
@@ -1272,9 +1272,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update app settings (" + key + ") failure");
                 }
@@ -1413,9 +1413,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update app settings (" + key + ") failure");
                 }
@@ -1500,9 +1500,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("update DB version failure");
                 }
@@ -1569,9 +1569,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("update DB version failure");
                 }
@@ -1640,8 +1640,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd < 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected < 0)
                 {
                     log.Error("del GalvelioRoomConfig failure");
                 }
@@ -1665,8 +1665,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd < 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected < 0)
                 {
                     log.Error("clear GalvelioRoomConfig failure");
                 }
@@ -1828,9 +1828,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update user(" + key + ") failure");
                 }
@@ -2083,9 +2083,9 @@ namespace VellaLix.Module.DataCenter
                 string sql = "delete from " + tablename;
 
                 cmd = new OleDbCommand(sql, conn);
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear cameraPresetTable failure");
                 }
@@ -2127,9 +2127,9 @@ namespace VellaLix.Module.DataCenter
                 }
 
                 cmd = new OleDbCommand(sql, conn);
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("delete cameraPreset (" + location + "," + index + ") failure");
                 }
@@ -2189,9 +2189,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update CameraPreset (" + key + ") failure");
                 }
@@ -2292,9 +2292,9 @@ namespace VellaLix.Module.DataCenter
                 string sql = "delete from " + tablename;
 
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear cameraSettingTable failure");
                 }
@@ -2318,9 +2318,9 @@ namespace VellaLix.Module.DataCenter
                 string sql = "delete from " + tablename + " where mCameraKeyId='" + escapeSql(KeyId) + "'";
 
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("delete cameraSetting (" + KeyId + ") failure");
                 }
@@ -2370,9 +2370,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update CameraSetting (" + config.mCameraKeyId + ") failure");
                 }
@@ -2498,9 +2498,9 @@ namespace VellaLix.Module.DataCenter
                 string sql = "delete from " + tablename;
 
                 cmd = new OleDbCommand(sql, conn);
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear cameraPresetTable failure");
                 }
@@ -2542,9 +2542,9 @@ namespace VellaLix.Module.DataCenter
                 }
 
                 cmd = new OleDbCommand(sql, conn);
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("delete Camera AutoSwitch (" + location + "," + micChannel + ") failure");
                 }
@@ -2596,9 +2596,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update Camera AutoSwitch (" + key + ") failure");
                 }
@@ -2713,9 +2713,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("update Notification failure");
                 }
@@ -2849,9 +2849,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update user(" + key + ") failure");
                 }
@@ -2882,8 +2882,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("delete user(" + userID + ") failure");
                 }
@@ -2914,8 +2914,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear users failure");
                 }
@@ -3080,9 +3080,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update CallRecordInfo(" + key + ") failure");
                 }
@@ -3109,8 +3109,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("delete CallRecordInfo(" + recordID + ") failure");
                 }
@@ -3136,8 +3136,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear user(" + userID + ") callRecordInfo failure");
                 }
@@ -3174,8 +3174,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("clear user callRecordInfo failure");
                 }
@@ -3345,9 +3345,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("add/update ScheduleInfo(" + key + ") failure");
                 }
@@ -3374,8 +3374,8 @@ namespace VellaLix.Module.DataCenter
                 OleDbCommand cmd = new OleDbCommand(sql, conn);
 
                 conn.Open();
-                int rltd = cmd.ExecuteNonQuery();
-                if (rltd <= 0)
+                int rowsAffected = cmd.ExecuteNonQuery();
+                if (rowsAffected <= 0)
                 {
                     log.Error("delete ScheduleInfo(" + id + ") failure");
                 }
@@ -3544,9 +3544,9 @@ namespace VellaLix.Module.DataCenter
 
                 conn.Open();
 
-                int rltd = cmd.ExecuteNonQuery();
+                int rowsAffected = cmd.ExecuteNonQuery();
 
-                if (rltd <= 0)
+                if (rowsAffected <= 0)
                 {
                     log.Error("update CustomerConfig info failure");
                 }
