@@ -1381,7 +1381,7 @@ namespace VellaLix.Module.DataCenter
         {
             try
             {
-                string ddd = appSettingInfo.displayName.Replace("'", "''");
+                string escapedDisplayName = appSettingInfo.displayName.Replace("'", "''");
                 string tablename = appSettingsTableName;
                 string sql = "";
 
@@ -1389,7 +1389,7 @@ namespace VellaLix.Module.DataCenter
                 if (IsEntryExisting(tablename, "ID", appSettingInfo.userId))
                 {
                     sql = "update " + tablename + " set "
-                               + "[displayName]='" + ddd + "',"
+                               + "[displayName]='" + escapedDisplayName + "',"
                                + "[audioInID]='" + escapeSql(appSettingInfo.audioInID) + "',"
                                + "[audioOutID]='" + escapeSql(appSettingInfo.audioOutID) + "',"
                                + "[videoInID]='" + escapeSql(appSettingInfo.videoInID) + "'"
