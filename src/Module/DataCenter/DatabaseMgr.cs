@@ -1446,14 +1446,12 @@ namespace VellaLix.Module.DataCenter
                 cmd.Fill(ds, appSettingsTableName);
                 conn.Close();
 
-                string temp;
                 foreach (DataRow dataRow in ds.Tables[appSettingsTableName].Rows)
                 {
                     try
                     {
                         appSettings.userId = (string)dataRow["ID"];
-                        temp = appSettings.displayName = (string)dataRow["displayName"];
-                        appSettings.displayName = temp;
+                        appSettings.displayName = (string)dataRow["displayName"];
                         appSettings.audioInID = (string)dataRow["audioInID"];
                         appSettings.audioOutID = (string)dataRow["audioOutID"];
                         appSettings.videoInID = (string)dataRow["videoInID"];
