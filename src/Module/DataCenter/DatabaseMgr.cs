@@ -2387,7 +2387,7 @@ namespace VellaLix.Module.DataCenter
         /// </summary>
         public List<DATA.DBCameraParamSettingInfo> getAllCameraSetting()
         {
-            List<DATA.DBCameraParamSettingInfo> dict = null;
+            List<DATA.DBCameraParamSettingInfo> settingList = null;
             try
             {
                 string sql = "select * from " + cameraSettingTableName;
@@ -2400,7 +2400,7 @@ namespace VellaLix.Module.DataCenter
 
                 if (ds.Tables[cameraSettingTableName].Rows.Count > 0)
                 {
-                    dict = new List<DATA.DBCameraParamSettingInfo>();
+                    settingList = new List<DATA.DBCameraParamSettingInfo>();
                     foreach (DataRow dataRow in ds.Tables[cameraSettingTableName].Rows)
                     {
                         try
@@ -2413,7 +2413,7 @@ namespace VellaLix.Module.DataCenter
                             SettingInfo.mContrast = (int)dataRow["mContrast"];
                             SettingInfo.mAcutance = (int)dataRow["mAcutance"];
                             SettingInfo.mFlipVertical = (bool)dataRow["mFlipVertical"];
-                            dict.Add(SettingInfo);
+                            settingList.Add(SettingInfo);
                         }
                         catch (Exception ex)
                         {
@@ -2427,7 +2427,7 @@ namespace VellaLix.Module.DataCenter
                 log.Error("getCameraSettingDict error: " + ex);
             }
 
-            return dict;
+            return settingList;
         }
 
         //新增一些camera自动切换参数
