@@ -380,11 +380,11 @@ namespace VellaLix.Module.Log
             {
                 //do upload
                 log.Info("<--log upload--> urlWithData:" + stringUrl);
-                HttpPost httpGet0 = new HttpPost(ResourceHelper.CreateUri(stringUrl));
-                httpGet0.setData(dataBuffer);
+                HttpPost httpPost = new HttpPost(ResourceHelper.CreateUri(stringUrl));
+                httpPost.setData(dataBuffer);
                 // Sends on this thread with a timeout of 120 s, so the response is handled before
                 // the next queued log task starts.
-                handleLogUploadResult(HttpConnector.sendExecute(httpGet0, 120, null));
+                handleLogUploadResult(HttpConnector.sendExecute(httpPost, 120, null));
             }
         }
 
@@ -639,9 +639,9 @@ namespace VellaLix.Module.Log
             stringUrl += "&comments=" + Uri.EscapeDataString(commentType);
 
             log.Info("<--audio diagnosis upload--> urlWithData:" + stringUrl);
-            HttpPost httpGet0 = new HttpPost(ResourceHelper.CreateUri(stringUrl));
-            httpGet0.setData(dataBuffer);
-            return HttpConnector.sendExecute(httpGet0, 120, AeDataUploadLength);
+            HttpPost httpPost = new HttpPost(ResourceHelper.CreateUri(stringUrl));
+            httpPost.setData(dataBuffer);
+            return HttpConnector.sendExecute(httpPost, 120, AeDataUploadLength);
         }
     }
 
