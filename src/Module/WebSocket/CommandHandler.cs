@@ -27,7 +27,7 @@ namespace VellaLix.Module.WebSocket
         /// <param name="width">request draw line width</param>
         public DrawLineRequestData(List<Point> pointList, bool isComplete, string color = "", int width = 0)
         {
-            type = 1;
+            type = (int)WhiteboardCommandType.DRAW_LINE;
             List<WhiteboardPoint> pList = new List<WhiteboardPoint>();
             // When the list is empty, p stays null, and ToJsonString then writes an empty array.
             if (pointList.Count > 0)

@@ -129,7 +129,7 @@ namespace VellaLix.Module.WebSocket
 
         public void InitializeAsStartData(String targetUrl,int mediaType)
         {
-            this.type = 0;
+            this.type = (int)WhiteboardCommandType.START_STOP;
             this.url = targetUrl;
             this.media = mediaType;
             this.prop = "";
@@ -137,7 +137,7 @@ namespace VellaLix.Module.WebSocket
 
         public void InitializeAsStartData(String targetUrl, int mediaType,String detailProp)
         {
-            this.type = 0;
+            this.type = (int)WhiteboardCommandType.START_STOP;
             this.url = targetUrl;
             this.media = mediaType;
             this.prop = detailProp;
@@ -148,7 +148,7 @@ namespace VellaLix.Module.WebSocket
         /// </summary>
         public void InitializeAsStopData()
         {
-            this.type = 0;
+            this.type = (int)WhiteboardCommandType.START_STOP;
             this.url = null;
         }
 

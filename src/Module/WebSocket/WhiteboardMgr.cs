@@ -268,7 +268,7 @@ namespace VellaLix.Module.WebSocket
                 this.mLatestCommandToServer = WhiteboardCommandType.CLEAR_ALL_LINES;
                 CommandTypeMetaData requestData = new CommandTypeMetaData();
                 // 2 is the wire value for clearing all lines.
-                requestData.type = 2;
+                requestData.type = (int)WhiteboardCommandType.CLEAR_ALL_LINES;
                 String jsonStr = VellaLix.Utils.Common.JsonUtil.toJson(requestData);
                 this.wsSendMessage(jsonStr);
             });
@@ -298,7 +298,7 @@ namespace VellaLix.Module.WebSocket
                 else
                 {
                     CommandTypeMetaData commandMetaData = new CommandTypeMetaData();
-                    commandMetaData.type = 6;
+                    commandMetaData.type = (int)WhiteboardCommandType.GET_PAGES;
                     String jsonStr = VellaLix.Utils.Common.JsonUtil.toJson(commandMetaData);
                     this.mLatestCommandToServer = WhiteboardCommandType.GET_PAGES;
                     this.wsSendMessage(jsonStr);
@@ -312,7 +312,7 @@ namespace VellaLix.Module.WebSocket
             {
                 this.mLatestCommandToServer = WhiteboardCommandType.GET_EXISTING_LINES;
                 CommandTypeMetaData commandMetaData = new CommandTypeMetaData();
-                commandMetaData.type = 3;
+                commandMetaData.type = (int)WhiteboardCommandType.GET_EXISTING_LINES;
                 String jsonStr = VellaLix.Utils.Common.JsonUtil.toJson(commandMetaData);
                 // Set before sending so that line replies arriving right away are cached, not
                 // drawn one by one.
