@@ -497,8 +497,7 @@ namespace VellaLix.Module.WebSocket
 
             scheduleReconnection(false);
 
-            WSConnectionStatus value = new WSConnectionStatus(false, code, string.Empty);
-            mCallbacks.onAccessServerConnChanged(value);
+            mCallbacks.onAccessServerConnChanged(new WSConnectionStatus(false, code, string.Empty));
         }
 
         /**
@@ -541,8 +540,7 @@ namespace VellaLix.Module.WebSocket
                     mNotificationMgr.handleRealNotificaton(message);
                     // The ACK reports the notification floor stored after handling, so
                     // handleRealNotificaton has to run first.
-                    string ack = "{\"subtype\":\"ACK\", \"floor\": " + mDbMgr.getNotificationFloor().ToString() + " }";
-                    sendNotificationAck(ack);
+                    sendNotificationAck("{\"subtype\":\"ACK\", \"floor\": " + mDbMgr.getNotificationFloor().ToString() + " }");
                     break;
                 case WS_MESSAGE_ECHO:
                 case WS_MESSAGE_BIND:
@@ -612,8 +610,7 @@ namespace VellaLix.Module.WebSocket
             EndPoint ep = createProxyEndpoint();
             if (ep != null)
             {
-                HttpConnectProxy httpProxy = new HttpConnectProxy(ep, mProxyRecvBufferSize, null);
-                mWebSocket.Proxy = httpProxy;
+                mWebSocket.Proxy = new HttpConnectProxy(ep, mProxyRecvBufferSize, null);
             }
 
             mWebSocket.Opened += mOpenVH;
@@ -754,8 +751,7 @@ namespace VellaLix.Module.WebSocket
                         registerVersionInfo.sysType = mDevType == WinDeviceType.PC_CLIENT ? "Windows-APP" : "Windows-SDK";
                         register(registerVersionInfo);
                     }
-                    WSConnectionStatus value = new WSConnectionStatus(true, WSError.E_NOERROR, localIP);
-                    mCallbacks.onAccessServerConnChanged(value);
+                    mCallbacks.onAccessServerConnChanged(new WSConnectionStatus(true, WSError.E_NOERROR, localIP));
 
                     mRestAPI.connectTestRun();
                 });
@@ -793,8 +789,7 @@ namespace VellaLix.Module.WebSocket
 
         private void onWebSocketError(object sender, SuperSocket.ClientEngine.ErrorEventArgs args)
         {
-            Exception e = args.Exception;
-            logger.Error("onWebSocketError with exception ", e);
+            logger.Error("onWebSocketError with exception ", args.Exception);
             mHandler.postAction(() => {
                 handleWSDisconnected(WSError.E_UNKOWN, "Websocket exception");
             });
