@@ -36,8 +36,7 @@ namespace VellaLix.Module.WebSocket
                 {
                     if (i == 0 && color != "")
                     {
-                        var p = new WhiteboardPoint((int)pointList[i].X, (int)pointList[i].Y, color, width);
-                        pList.Add(p);
+                        pList.Add(new WhiteboardPoint((int)pointList[i].X, (int)pointList[i].Y, color, width));
                     }
                     else
                     {

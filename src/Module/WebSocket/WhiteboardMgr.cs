@@ -156,8 +156,7 @@ namespace VellaLix.Module.WebSocket
                     mIsOpenBySelf = isOpenBySelf;
                     // The uid is appended with "&", so the server url must already contain a query
                     // string.
-                    String fullWbUrl = String.Format("{0}&uid={1}", urlData.url, GetCurrentUid());
-                    this.connect(ResourceHelper.CreateUri(fullWbUrl));
+                    this.connect(ResourceHelper.CreateUri(String.Format("{0}&uid={1}", urlData.url, GetCurrentUid())));
                 }
                 else if (urlData.action.Equals("stop", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -245,8 +244,7 @@ namespace VellaLix.Module.WebSocket
             {
                 this.mLatestCommandToServer = WhiteboardCommandType.DRAW_LINE;
                 DrawLineRequestData request = new DrawLineRequestData(pointList, false, color, width);
-                String jsonStr = request.ToJsonString();
-                this.wsSendMessage(jsonStr);
+                this.wsSendMessage(request.ToJsonString());
             });
         }
 
@@ -256,8 +254,7 @@ namespace VellaLix.Module.WebSocket
             {
                 this.mLatestCommandToServer = WhiteboardCommandType.DRAW_LINE;
                 DrawLineRequestData request = new DrawLineRequestData(pointList, isComplete, "", 0);
-                String jsonStr = request.ToJsonString();
-                this.wsSendMessage(jsonStr);
+                this.wsSendMessage(request.ToJsonString());
             });
         }
 
@@ -269,8 +266,7 @@ namespace VellaLix.Module.WebSocket
                 CommandTypeMetaData requestData = new CommandTypeMetaData();
                 // 2 is the wire value for clearing all lines.
                 requestData.type = (int)WhiteboardCommandType.CLEAR_ALL_LINES;
-                String jsonStr = VellaLix.Utils.Common.JsonUtil.toJson(requestData);
-                this.wsSendMessage(jsonStr);
+                this.wsSendMessage(VellaLix.Utils.Common.JsonUtil.toJson(requestData));
             });
         }
         
@@ -370,8 +366,7 @@ namespace VellaLix.Module.WebSocket
             System.Net.EndPoint proxyEp = createProxyEndpoint();
             if (proxyEp != null)
             {
-                HttpConnectProxy httpProxy = new HttpConnectProxy(proxyEp, mProxyRecvBufferSize, null);
-                mWebSocket.Proxy = httpProxy;
+                mWebSocket.Proxy = new HttpConnectProxy(proxyEp, mProxyRecvBufferSize, null);
             }
 
             mWebSocket.Opened += mOpenVH;
@@ -464,8 +459,7 @@ namespace VellaLix.Module.WebSocket
             // to getTimeOfDelay.
             scheduleReconnection(false);
             // The local IP is always empty in a disconnect report.
-            WSConnectionStatus status = new WSConnectionStatus(false, code, string.Empty);
-            this.mCallbacks.onWhiteboardServerConnChanged(status);
+            this.mCallbacks.onWhiteboardServerConnChanged(new WSConnectionStatus(false, code, string.Empty));
         }
 
         private void onWebSocketOpened(object /*WebSocket4Net.WebSocket*/ sender, EventArgs args)
@@ -531,8 +525,7 @@ namespace VellaLix.Module.WebSocket
 
         private void onWebSocketError(object /*WebSocket4Net.WebSocket*/ sender, ErrorEventArgs args)
         {
-            Exception e = args.Exception;
-            logger.Error("onWebSocketError with exception ", e);
+            logger.Error("onWebSocketError with exception ", args.Exception);
 
             mHandler.postAction(() =>
             {
@@ -646,8 +639,7 @@ namespace VellaLix.Module.WebSocket
                     Object retData = JsonUtil.toObject(jsonStr, typeof(DrawLineResponseData));
                     if (retData != null)
                     {
-                        DrawLineResponseData responseData = retData as DrawLineResponseData;
-                        this.mCallbacks.onWhiteboardLineDrawed(responseData);
+                        this.mCallbacks.onWhiteboardLineDrawed(retData as DrawLineResponseData);
                     }
                 }
             }
