@@ -61,22 +61,22 @@ namespace VellaLix.Module.WebSocket
         /// <returns></returns>
         public string ToJsonString()
         {
-            string str1 = string.Format("{{\"type\":{0},\"p\":[", type);
+            string json = string.Format("{{\"type\":{0},\"p\":[", type);
             if (p != null)
             {
                 foreach (var item in p)
                 {
-                    str1 += item.ToJsonString();
-                    str1 += ",";
+                    json += item.ToJsonString();
+                    json += ",";
                 }
                 // Removes the trailing comma after the last point. An empty p leaves "[" followed
                 // directly by "]".
-                str1 = str1.TrimEnd(new char[] { ',' });
+                json = json.TrimEnd(new char[] { ',' });
             }
 
-            str1 += "]}";
+            json += "]}";
 
-            return str1;
+            return json;
         }
     }
 

@@ -200,10 +200,10 @@ namespace VellaLix.Module.WebSocket
         public static WhiteboardCommandType ParseCommandType(String jsonStr)
         {
             WhiteboardCommandType ret = WhiteboardCommandType.UNKNOWN;
-            Object obj = JsonUtil.toObject(jsonStr, typeof(CommandTypeMetaData));
-            if (obj != null)
+            Object parsed = JsonUtil.toObject(jsonStr, typeof(CommandTypeMetaData));
+            if (parsed != null)
             {
-                CommandTypeMetaData metaData = obj as CommandTypeMetaData;
+                CommandTypeMetaData metaData = parsed as CommandTypeMetaData;
                 if (metaData!=null && Enum.IsDefined(typeof(WhiteboardCommandType), metaData.type))
                 {
                     ret = (WhiteboardCommandType)Enum.ToObject(typeof(WhiteboardCommandType), metaData.type);
@@ -219,10 +219,10 @@ namespace VellaLix.Module.WebSocket
         public static StartOrStopData ConverterToStartOrStopData(String jsonStr)
         {
             StartOrStopData ret = null;
-            Object obj = JsonUtil.toObject(jsonStr, typeof(StartOrStopData));
-            if (obj!=null)
+            Object parsed = JsonUtil.toObject(jsonStr, typeof(StartOrStopData));
+            if (parsed!=null)
             {
-                ret = obj as StartOrStopData;
+                ret = parsed as StartOrStopData;
             }
 
             return ret;
