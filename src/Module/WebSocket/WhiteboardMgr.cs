@@ -616,19 +616,19 @@ namespace VellaLix.Module.WebSocket
                             {
                                 // The merged line copies type, id, seq and colour from the first
                                 // segment and joins the points of all segments in arrival order.
-                                DrawLineResponseData fakeLine = new DrawLineResponseData();
-                                fakeLine.type = cachedLineList[0].type;
-                                fakeLine.id = cachedLineList[0].id;
-                                fakeLine.seq = cachedLineList[0].seq;
-                                fakeLine.c = cachedLineList[0].c;
+                                DrawLineResponseData mergedLine = new DrawLineResponseData();
+                                mergedLine.type = cachedLineList[0].type;
+                                mergedLine.id = cachedLineList[0].id;
+                                mergedLine.seq = cachedLineList[0].seq;
+                                mergedLine.c = cachedLineList[0].c;
                                 //合并绘制点
                                 var newPts = new List<WhiteboardPoint>();
                                 foreach (var line in cachedLineList)
                                 {
                                     newPts.AddRange(line.p);
                                 }
-                                fakeLine.p = newPts.ToArray();
-                                this.mCallbacks.onWhiteboardLineDrawed(fakeLine);
+                                mergedLine.p = newPts.ToArray();
+                                this.mCallbacks.onWhiteboardLineDrawed(mergedLine);
                                 this.mCachedLineDict.Remove(lineId);
                             }
                         }
