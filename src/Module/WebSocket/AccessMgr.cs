@@ -142,7 +142,7 @@ namespace VellaLix.Module.WebSocket
         private WinDeviceType mDevType;
         private RestAPI.RestAPI mRestAPI;
 
-        public AccessMgr(RestAPI.RestAPI restAPI, LogUploader mLogMgr, IDatabaseMgr dbMgr, IAccessMgrCallbacks callbacks, WinDeviceType devType)
+        public AccessMgr(RestAPI.RestAPI restAPI, LogUploader logMgr, IDatabaseMgr dbMgr, IAccessMgrCallbacks callbacks, WinDeviceType devType)
         {
             mCallbacks = callbacks;
 
@@ -157,7 +157,7 @@ namespace VellaLix.Module.WebSocket
             mDevType = devType;
             mRestAPI = restAPI;
 
-            mNotificationMgr = new NotificationMgr(restAPI, callbacks, mLogMgr, mDbMgr); 
+            mNotificationMgr = new NotificationMgr(restAPI, callbacks, logMgr, mDbMgr); 
 
             mStopWatch = Stopwatch.StartNew();
 
