@@ -84,8 +84,8 @@ namespace VellaLix.Module.CTX
 
             // Ceiling division by 4. For example, a width of 1366 gives 342 per tile, and the last
             // column gets 1366 - 3*342 = 340.
-            sliceWidth = (lastWidth + 4 - 1) / 4;
-            sliceHeight = (lastHeight + 4 - 1) / 4;
+            sliceWidth = (lastWidth + DEFAULT_COLLUM - 1) / DEFAULT_COLLUM;
+            sliceHeight = (lastHeight + DEFAULT_ROW - 1) / DEFAULT_ROW;
             row = DEFAULT_ROW;
             collum = DEFAULT_COLLUM;
 
@@ -93,8 +93,8 @@ namespace VellaLix.Module.CTX
             {
                 for (int j = 0; j < collum; j++)
                 {
-                    lastSliceData.Add(null as byte[]);
-                    currentSliceData.Add(null as byte[]);
+                    lastSliceData.Add(null);
+                    currentSliceData.Add(null);
                 }
             }
         }
@@ -114,7 +114,6 @@ namespace VellaLix.Module.CTX
 
         public Dictionary<string, System.IO.MemoryStream> CaptureScreen(System.Drawing.Rectangle rect)
         {
-            Dictionary<string, System.IO.MemoryStream> res = new Dictionary<string, System.IO.MemoryStream>();
             // Drops any streams left over from an earlier call. They are not closed here, because
             // they were already handed to the caller.
             mJpgStreams.Clear();
