@@ -47,11 +47,11 @@ namespace VellaLix.Module.CTX
         {
             // DpiX and Dpi are non-public static properties of SystemParameters, read through
             // reflection. If either one cannot be found, GetValue is called on null and throws.
-            PropertyInfo pixelWidth = typeof(SystemParameters).GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static);
-            PropertyInfo dpiYfield = typeof(SystemParameters).GetProperty("Dpi", BindingFlags.NonPublic | BindingFlags.Static);
+            PropertyInfo dpiXProperty = typeof(SystemParameters).GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static);
+            PropertyInfo dpiYProperty = typeof(SystemParameters).GetProperty("Dpi", BindingFlags.NonPublic | BindingFlags.Static);
 
-            int dpiX = (Int32)pixelWidth.GetValue(null, null);
-            int dpiY = (Int32)dpiYfield.GetValue(null, null);
+            int dpiX = (Int32)dpiXProperty.GetValue(null, null);
+            int dpiY = (Int32)dpiYProperty.GetValue(null, null);
 
             // 96 DPI is the WPF baseline. For example, 144 DPI gives a factor of 1.5, so a
             // 1280-unit logical width maps to 1920 physical pixels.
@@ -173,7 +173,7 @@ namespace VellaLix.Module.CTX
 
             // No scaling happens when the area is at most 1920x1080 pixels and neither side is
             // above 1.5 times the default (2880 or 1620).
-            if ((thisRealPrimaryScreenWidth * thisRealPrimaryScreenHeight) <= (1920 * 1080) 
+            if ((thisRealPrimaryScreenWidth * thisRealPrimaryScreenHeight) <= (DEFAULT_WIDTH * DEFAULT_HEIGHT) 
                 && (thisRealPrimaryScreenWidth <= 2880) && (thisRealPrimaryScreenHeight <= 1620))
             {
                 return null;
