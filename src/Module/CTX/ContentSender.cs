@@ -113,35 +113,35 @@ namespace VellaLix.Module.CTX
 
             //realbandwidth
             long rawbw = 0;
-            long lastsent = sw.ElapsedMilliseconds;
-            long nece = 0;
+            long lastStatistic = sw.ElapsedMilliseconds;
+            long emptyFrames = 0;
 
             while (running)
             {
                 try
                 {
-                    long b = sw.ElapsedMilliseconds;
+                    long loopStart = sw.ElapsedMilliseconds;
                     System.Drawing.Rectangle selScreenRect;
                     lock (mSelScreenRectLock)
                     {
                         selScreenRect = this.mSelScreenRect;
                     }
-                    var connectionMap = captureMgr.CaptureScreen(selScreenRect);
+                    var files = captureMgr.CaptureScreen(selScreenRect);
 
                     cap = 0;
-                    if (connectionMap != null)
+                    if (files != null)
                     {
-                        foreach (KeyValuePair<string, MemoryStream> entry in connectionMap)
+                        foreach (KeyValuePair<string, MemoryStream> entry in files)
                         {
                             cap += entry.Value.Length;
                         }
 
-                        long sta = sw.ElapsedMilliseconds;
+                        long sendStart = sw.ElapsedMilliseconds;
 
                         // The timeout is 10000 ms, the same as WARNNING_DELAY, so a delay warning
                         // usually comes with a failed or timed-out post.
-                        bool ok = HttpConnector.HttpPostData(url, pathAndQuery, 10000, connectionMap, key);
-                        long ts = sw.ElapsedMilliseconds;
+                        bool ok = HttpConnector.HttpPostData(url, pathAndQuery, 10000, files, key);
+                        long sendEnd = sw.ElapsedMilliseconds;
 
                         if (ok)
                         {
@@ -150,7 +150,7 @@ namespace VellaLix.Module.CTX
 
                             // rawbw follows only successful uploads: bytes divided by upload time,
                             // smoothed 9:1 with the old value.
-                            rawbw = calBitrate(rawbw, cap, ts, sta);
+                            rawbw = calBitrate(rawbw, cap, sendEnd, sendStart);
                         }
                         else
                         {
@@ -163,7 +163,7 @@ namespace VellaLix.Module.CTX
                             nsend += cap;
                         }
 
-                        long cost = ts - sta;
+                        long cost = sendEnd - sendStart;
                         if (cost > WARNNING_DELAY)
                         {
                             log.Warn("content send large delay " + cost);
@@ -172,15 +172,15 @@ namespace VellaLix.Module.CTX
 
                         // This code owns the streams from CaptureScreen and closes them whether or
                         // not the upload succeeded.
-                        foreach (KeyValuePair<string, MemoryStream> entry in connectionMap)
+                        foreach (KeyValuePair<string, MemoryStream> entry in files)
                         {
                             entry.Value.Close();
                         }
-                        connectionMap.Clear();
+                        files.Clear();
                     }
                     else
                     {
-                        ++nece;
+                        ++emptyFrames;
                     }
 
                     if (!running)
@@ -197,29 +197,29 @@ namespace VellaLix.Module.CTX
 
                     // Logs counts and rates about once every 60 s and then resets the counters;
                     // the smoothed rates are kept.
-                    if (t - lastsent > 60000)
+                    if (t - lastStatistic > 60000)
                     {
-                        long dt = t - lastsent;
-                        lastsent = t;
+                        long dt = t - lastStatistic;
+                        lastStatistic = t;
 
                         // Bytes * 8000 / ms gives bits per second. For example, 600000 bytes over
                         // 60000 ms gives 80000.
-                        long tb = (send + nsend) * 8000 / dt;
-                        long gb = send * 8000 / dt;
+                        long captureBitrate = (send + nsend) * 8000 / dt;
+                        long sendBitrate = send * 8000 / dt;
 
-                        log.Info("statistic send out count " + sent + " empty frame count " + nece + " send count size " + send + " fail count " + nsent + " fail size " + nsend);
-                        log.Info("statistic capture bitrate " + tb + " send bitrate " + gb);
+                        log.Info("statistic send out count " + sent + " empty frame count " + emptyFrames + " send count size " + send + " fail count " + nsent + " fail size " + nsend);
+                        log.Info("statistic capture bitrate " + captureBitrate + " send bitrate " + sendBitrate);
                         log.Info("statistic realBandWidth " + rawbw + " averageBitrate " + average);
                         sent = 0;
                         send = 0;
                         nsent = 0;
                         nsend = 0;
-                        nece = 0;
+                        emptyFrames = 0;
                     }
 
                     // The wait counts from the start of capture, so the total cycle time stays
                     // near the chosen interval.
-                    int forwait = nextDuration(b, t, average, rawbw);
+                    int forwait = nextDuration(loopStart, t, average, rawbw);
                     if (forwait > 0)
                     {
                         try
@@ -244,9 +244,9 @@ namespace VellaLix.Module.CTX
         /// then used as the old value next time, and it pulls the smoothed rate down by a small
         /// amount.
         /// </summary>
-        private long calBitrate(long preBitrate, long size, long now, long lastSentTime)
+        private long calBitrate(long preBitrate, long size, long now, long startTime)
         {
-            long duration = now - lastSentTime;
+            long duration = now - startTime;
             if (duration > 0)
             {
                 long currentBitrate = size * DUARTION / duration;
