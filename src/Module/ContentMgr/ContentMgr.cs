@@ -20,9 +20,9 @@ namespace VellaLix.Module.ContentMgr
         /// <summary>
         /// The first argument is stored as the REST client.
         /// </summary>
-        public ContentMgr(RestAPI.RestAPI resetAPI, IContentSenderCabllbacks callbacks)
+        public ContentMgr(RestAPI.RestAPI restAPI, IContentSenderCabllbacks callbacks)
         {
-            mRestAPI = resetAPI;
+            mRestAPI = restAPI;
             mSender = new ContentSender(callbacks);
             mState = WinXYSDK.ContentStateManaged.NO_SHARED;
         }
