@@ -114,20 +114,20 @@ namespace VellaLix.Service
                 windowHeight = 18;
             }
 
-            IconDataManaged cameraData = null;
+            IconDataManaged muteIcon = null;
             if (winClientType == WinDeviceType.PC_CLIENT)
             {
-                cameraData = new IconDataManaged();
-                cameraData.data = ResourceHelper.GetBitmapDataById(ref cameraData.width, ref cameraData.height, "imgMicMuteOnVideo");
+                muteIcon = new IconDataManaged();
+                muteIcon.data = ResourceHelper.GetBitmapDataById(ref muteIcon.width, ref muteIcon.height, "imgMicMuteOnVideo");
             }
             // Startup needs the mute icon bitmap while it runs, so the unmanaged copy is freed
             // only after it returns. This assumes Startup keeps its own copy.
-            mNativeMedia.Startup(this, true, windowHeight, supportIMSDK, cameraData);
-            // cameraData is set only for PC_CLIENT, and GetBitmapDataById may leave data as
+            mNativeMedia.Startup(this, true, windowHeight, supportIMSDK, muteIcon);
+            // muteIcon is set only for PC_CLIENT, and GetBitmapDataById may leave data as
             // IntPtr.Zero, so both are checked before freeing.
-            if (cameraData != null && cameraData.data != IntPtr.Zero)
+            if (muteIcon != null && muteIcon.data != IntPtr.Zero)
             {
-                Marshal.FreeHGlobal(cameraData.data);
+                Marshal.FreeHGlobal(muteIcon.data);
             }
             // The preview label text comes from WPF application resources. A missing resource or a
             // missing Application.Current is only logged, so startup carries on without a label.
