@@ -148,12 +148,12 @@ namespace VellaLix.Service
             WinXYSDK.LayoutModeManaged mode = WinXYSDK.LayoutModeManaged.LayoutMode_5e4v;
             // One layout resource is built per native render view, in pool order, so the engine's
             // view ids map one to one onto the renderer's surfaces.
-            IntPtr[] rednerPool = mNativeMedia.GetRenderPool();
-            UILayoutResourceManaged[] layoutInfos = new WinXYSDK.UILayoutResourceManaged[rednerPool.Length];
-            for (int i = 0; i < rednerPool.Length; i++)
+            IntPtr[] renderPool = mNativeMedia.GetRenderPool();
+            UILayoutResourceManaged[] layoutInfos = new WinXYSDK.UILayoutResourceManaged[renderPool.Length];
+            for (int i = 0; i < renderPool.Length; i++)
             {
                 WinXYSDK.UILayoutResourceManaged view = new WinXYSDK.UILayoutResourceManaged();
-                view.viewId = rednerPool[i];
+                view.viewId = renderPool[i];
                 layoutInfos[i] = view;
             }
             mXYSDK.setLayoutConfig(mode, layoutInfos);
