@@ -33,12 +33,12 @@ namespace VellaLix.Utils.http
             // With a four-part version the AV value pads the second and third parts to two digits,
             // e.g. "3.7.1.1234" gives AV=30701 and DR=1234.
             if (appVersion.Contains(".")) {
-                string[] temp = appVersion.Split(new Char[] { '.' });
-                if (temp.Length >= 4) {
+                string[] versionParts = appVersion.Split(new Char[] { '.' });
+                if (versionParts.Length >= 4) {
                     // Convert.ToInt32 throws on a non-numeric part, which would fail the type
                     // initializer.
-                    plVal += "&AV=" + temp[0] + string.Format("{0:D2}", Convert.ToInt32(temp[1])) + string.Format("{0:D2}", Convert.ToInt32(temp[2]));
-                    plVal += "&DR=" + temp[3];
+                    plVal += "&AV=" + versionParts[0] + string.Format("{0:D2}", Convert.ToInt32(versionParts[1])) + string.Format("{0:D2}", Convert.ToInt32(versionParts[2]));
+                    plVal += "&DR=" + versionParts[3];
                 }
             }
             plVal += "&MF=" + Common.SysInfoUtil.getManufacturer();
@@ -56,7 +56,7 @@ namespace VellaLix.Utils.http
             DEFAULT_HEADERS.Add(name, value);
         }
         public object RespCallbackData { get; set; } = null;
-            public HttpRequest(Uri uri)
+        public HttpRequest(Uri uri)
         {
             Uri = uri;
             RespCallbackData = null;
