@@ -13,7 +13,7 @@ namespace VellaLix.Utils.Common
         private const string Windows2003 = "5.2";
         private const string Windows2008 = "6.0";
         private const string Windows7 = "6.1";
-        private const string Windows8OrWindows81 = "6.2";
+        private const string Windows8 = "6.2";
         private const string Windows81 = "6.3";
         private const string Windows10 = "10.0";
 
@@ -74,7 +74,7 @@ namespace VellaLix.Utils.Common
                 return "Windows 2008";
             } else if (ver.IndexOf(" " + OperationSystem.Windows7) > 0) {
                 return "Windows 7";
-            } else if (ver.IndexOf(" " + OperationSystem.Windows8OrWindows81) > 0 || ver.IndexOf(" " + OperationSystem.Windows81) > 0) {
+            } else if (ver.IndexOf(" " + OperationSystem.Windows8) > 0 || ver.IndexOf(" " + OperationSystem.Windows81) > 0) {
                 return "Windows 8";
             } else if (ver.IndexOf(" " + OperationSystem.Windows10) > 0) {
                 return "Windows 10";
