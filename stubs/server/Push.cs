@@ -51,7 +51,7 @@ public static class PushServer
                 return;
             }
             var peer = PeerOf(key);
-            var me = (c, (WebSocket)ws, new SemaphoreSlim(1));
+            var me = (c, ws, new SemaphoreSlim(1));
             lock (store.Lock)
             {
                 peer.Connections++;
