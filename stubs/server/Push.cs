@@ -136,7 +136,7 @@ public static class PushServer
             lock (store.Lock)
             {
                 var p = PeerOf(c.Request.Query["key"].ToString());
-                return Rest.J(new JsonObject
+                return Rest.Json(new JsonObject
                 {
                     ["connections"] = p.Connections, ["open"] = p.Open.Count, ["registrations"] = p.Registrations.DeepClone(),
                     ["signals"] = p.Signals.DeepClone(), ["floors"] = p.Floors.DeepClone(),

@@ -24,9 +24,9 @@ public class Room
 {
     public long Owner;
     public string Share = "";
-    public JsonObject J = new();
-    public string Id => (string)J["id"]!;
-    public string Number => (string)J["meetingNumber"]!;
+    public JsonObject Data = new();
+    public string Id => (string)Data["id"]!;
+    public string Number => (string)Data["meetingNumber"]!;
 }
 
 public class Session
@@ -113,7 +113,7 @@ public class Store
     {
         var id = NextId();
         var r = new Room { Owner = owner, Share = Token(6) };
-        r.J = new JsonObject
+        r.Data = new JsonObject
         {
             ["id"] = id.ToString(), ["meetingNumber"] = NextId().ToString(), ["displayName"] = name,
             ["password"] = password, ["meetingControlPassword"] = "", ["adminDisplayName"] = Accounts.FirstOrDefault(a => a.Id == owner)?.Name,
@@ -163,7 +163,7 @@ public class Store
         var r = Rooms.FirstOrDefault(x => x.Number == n);
         if (r != null)
         {
-            return Info(n + "@CONFNO", (string?)r.J["displayName"], "CONFERENCE", n, 0, !string.IsNullOrEmpty((string?)r.J["password"]));
+            return Info(n + "@CONFNO", (string?)r.Data["displayName"], "CONFERENCE", n, 0, !string.IsNullOrEmpty((string?)r.Data["password"]));
         }
         var d = Devices.FirstOrDefault(x => x.Number != "" && x.Number == n);
         if (d != null)

@@ -18,14 +18,14 @@ public static class LogUploads
                 }
                 var data = (byte[])c.Items["raw"]!;
                 s.Uploads.Add(new UploadItem { Key = key, Comments = c.Request.Query["comments"].ToString(), Data = data });
-                return Rest.J(new JsonObject { ["size"] = data.Length, ["uploads"] = s.Uploads.Count });
+                return Rest.Json(new JsonObject { ["size"] = data.Length, ["uploads"] = s.Uploads.Count });
             }
         });
         app.MapGet("/stub/uploads", () =>
         {
             lock (s.Lock)
             {
-                return Rest.J(new JsonArray(s.Uploads.Select(u => (JsonNode)new JsonObject
+                return Rest.Json(new JsonArray(s.Uploads.Select(u => (JsonNode)new JsonObject
                 {
                     ["comments"] = u.Comments, ["size"] = u.Data.Length, ["entries"] = Entries(u.Data),
                 }).ToArray()));
