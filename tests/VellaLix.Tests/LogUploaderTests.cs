@@ -13,7 +13,7 @@ using Xunit;
 
 namespace VellaLix.Tests
 {
-    /// <summary>Log, crash-dump and audio uploads to the log server (issue 10), against the backend stand-in.</summary>
+    /// <summary>Log, crash-dump and audio uploads to the log server, against the backend stand-in.</summary>
     [Collection("stub server")]
     public class LogUploaderTests : IDisposable
     {

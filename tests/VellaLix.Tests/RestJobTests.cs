@@ -10,7 +10,7 @@ using Xunit;
 
 namespace VellaLix.Tests
 {
-    /// <summary>Account, meeting control, directory and settings, and report jobs (issue 6) against the stand-in.</summary>
+    /// <summary>Account, meeting control, directory and settings, and report jobs against the stand-in.</summary>
     [Collection("stub server")]
     public class RestJobTests
     {

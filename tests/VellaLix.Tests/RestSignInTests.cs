@@ -10,7 +10,7 @@ using Xunit;
 
 namespace VellaLix.Tests
 {
-    /// <summary>Sign in and out, and look up whom to call (issue 5), against the backend stand-in.</summary>
+    /// <summary>Sign in and out, and look up whom to call, against the backend stand-in.</summary>
     [Collection("stub server")]
     public class RestSignInTests
     {
